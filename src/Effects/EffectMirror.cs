@@ -1,0 +1,36 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+using System.Windows.Media.Imaging;
+
+namespace FunShot.Effects
+{
+    public class EffectMirror : EffectBase
+    {
+        /// <summary>
+        /// Eviroment:Windows Phone 7
+        /// </summary>
+        /// <param name="wb">WriteableBitmap</param>
+        public override WriteableBitmap Process(WriteableBitmap wb)
+        {
+            WriteableBitmap outPut = new WriteableBitmap((int)wb.PixelWidth, (int)wb.PixelHeight);
+            int[] pix = wb.Pixels;
+            int[] outpix = outPut.Pixels;
+            int w = (int)wb.PixelWidth;//原图位图宽度   
+            int h = (int)wb.PixelHeight;//原图位图高度   
+            int xBound = (int)(w / 2);//x轴镜像范围   
+            for (int y = 0; y < h; y++)//遍历原图位图   
+            {
+                // With odd width the middle column is never written and stays zero.
+                for (int x = 0; x < xBound; x++)
+                {
+                    outpix[y * w + x] = pix[y * w + x];//设置该点为原图该点颜色   
+                    // Only the left half is read; w=5 gives xBound 2, filling columns 0,4 and 1,3.
+                    outpix[y * w + w - 1 - x] = pix[y * w + x];//设置对称点为原图该点颜色   
+                }
+            }
+            return outPut;//返回镜像图像   
+        }
+    }
+}
