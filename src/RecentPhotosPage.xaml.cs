@@ -3,14 +3,11 @@ namespace FunShot
     using System;
     using System.Windows;
     using System.Windows.Controls;
-    using System.Windows.Documents;
-    using System.Windows.Ink;
     using System.Windows.Media.Animation;
     using Microsoft.Phone.Controls;
     using Microsoft.Phone.Shell;
     using Microsoft.Phone.Tasks;
     using Microsoft.Xna.Framework.Media;
-    using System.Windows.Media.Effects;
     using FunShot.NewShare;
 
     public partial class RecentPhotosPage : PhoneApplicationPage

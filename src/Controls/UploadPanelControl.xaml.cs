@@ -4,7 +4,6 @@ namespace FunShot.Controls
     using System.IO;
     using System.Windows;
     using System.Windows.Controls;
-    using System.Windows.Ink;
     using System.Windows.Input;
     using System.Windows.Media.Animation;
     using System.Windows.Media.Imaging;

@@ -73,14 +73,14 @@ namespace FunShot.Effects
         private WriteableBitmap wbBg_S;
 
         /// <summary>
-        /// Only GLOW loads frame bitmaps; for any other type they stay null, and Process throws on
+        /// Only SPOTLIGHT loads frame bitmaps; for any other type they stay null, and Process throws on
         /// a null wbBg when given one of the three known sizes.
         /// </summary>
         public EffectFrameType(FRAMETYPE frameType)
         {
             switch (frameType)
             {
-                case FRAMETYPE.GLOW:
+                case FRAMETYPE.SPOTLIGHT:
                     wbBg_L = new WriteableBitmap(384, 640);
                     wbBg_L.SetSource(Application.GetResourceStream(new Uri(
                         "Images/Frame/spotlight_384_640.png", UriKind.Relative)).Stream);

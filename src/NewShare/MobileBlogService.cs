@@ -1,6 +1,5 @@
 using FunShot.NewShare;
 using Microsoft.Phone.Info;
-using Microsoft.Phone.Scheduler;
 using Microsoft.Xna.Framework.Media;
 using System;
 using System.Collections.Generic;

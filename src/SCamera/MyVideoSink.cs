@@ -1,6 +1,5 @@
-using FunShot.Util;
-using FunShot.Util.Log;
 using System;
+using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 namespace FunShot.SCamera

@@ -1,5 +1,3 @@
-using FunShot.Util;
-using FunShot.Util.Log;
 using Microsoft.Phone.Shell;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
