@@ -63,7 +63,7 @@ namespace PhoneHost
             Closed = false;
             Invoke(() =>
             {
-                app = (Application)Activator.CreateInstance(Type.GetType("FunShot.App, FunShot", true));
+                app = new FunShot.App();
                 Service.RaiseLaunching();
                 if (Closed) return;
                 string manifest = Phone.ContentPath("Properties/WMAppManifest.xml");
@@ -209,6 +209,7 @@ namespace PhoneHost
                 case Image img when img.Source is BitmapSource bs && bs.PixelWidth > 0: text = "bitmap " + bs.PixelWidth + "x" + bs.PixelHeight; break;
                 case Image img when img.Source is BitmapImage bi && bi.UriSource != null: text = "picture " + bi.UriSource; break;
                 case WebBrowser wb when wb.Html != null: text = Regex.Replace(Regex.Replace(wb.Html, "<[^>]*>", " "), @"\s+", " ").Trim(); break;
+                case System.Windows.Shapes.Shape sh when sh.Fill is SolidColorBrush fill: text = "fill " + fill.Color.ToArgb().ToString("X8"); break;
                 case Selector sel: text = "item " + sel.SelectedIndex + " of " + sel.ItemList.Count; break;
             }
             if (string.IsNullOrEmpty(name) && string.IsNullOrEmpty(text)) return null;

@@ -19,7 +19,7 @@ namespace System.Windows.Media
         public byte G { get; set; }
         public byte B { get; set; }
         public static Color FromArgb(byte a, byte r, byte g, byte b) => new Color { A = a, R = r, G = g, B = b };
-        internal int ToArgb() => (A << 24) | (R << 16) | (G << 8) | B;
+        internal uint ToArgb() => (uint)((A << 24) | (R << 16) | (G << 8) | B);
     }
 
     public static class Colors

@@ -199,6 +199,11 @@ namespace PhoneStandIn
 
         private static readonly Dictionary<XName, Type> types = new Dictionary<XName, Type>();
 
+        /// <summary>The assemblies loaded beside the phone stand-in (one phone a load context).</summary>
+        private static IEnumerable<Assembly> Assemblies
+            => System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(typeof(XamlLoader).Assembly).Assemblies
+                .Concat(AppDomain.CurrentDomain.GetAssemblies()).Distinct();
+
         internal static Type ResolveType(XName name)
         {
             lock (types)
@@ -210,7 +215,7 @@ namespace PhoneStandIn
                 Type found = null;
                 foreach (string ns in namespaces)
                 {
-                    found = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(ns + "." + name.LocalName)).FirstOrDefault(t => t != null);
+                    found = Assemblies.Select(a => a.GetType(ns + "." + name.LocalName)).FirstOrDefault(t => t != null);
                     if (found != null) break;
                 }
                 return types[name] = found;
