@@ -159,6 +159,7 @@ namespace PhoneHost
 
         private static ApplicationBarMenuItem BarItem(System.Collections.IList items, int n)
         {
+            if (n < 0 || n >= items.Count) throw new CommandException("the application bar has no item " + n);
             var item = (ApplicationBarMenuItem)items[n];
             if (!item.IsEnabled) throw new CommandException("'" + item.Text + "' is disabled");
             return item;
@@ -212,7 +213,7 @@ namespace PhoneHost
                 case System.Windows.Shapes.Shape sh when sh.Fill is SolidColorBrush fill: text = "fill " + fill.Color.ToArgb().ToString("X8"); break;
                 case Selector sel: text = "item " + sel.SelectedIndex + " of " + sel.ItemList.Count; break;
             }
-            if (string.IsNullOrEmpty(name) && string.IsNullOrEmpty(text)) return null;
+            if (string.IsNullOrEmpty(name) && string.IsNullOrEmpty(text) && !(e is ButtonBase)) return null;
             string state = e is Control c && !c.IsEnabled ? " (disabled)" : "";
             return e.GetType().Name + (string.IsNullOrEmpty(name) ? "" : " " + name) + (string.IsNullOrEmpty(text) ? "" : " \"" + text + "\"") + state;
         }
