@@ -287,6 +287,7 @@ namespace FunShot.NewShare
         private async Task<Stream> HttpPostAsync(string uri)
         {
             lastErrorMessage = "";
+            lastErrorCode = "";
 
             try
             {

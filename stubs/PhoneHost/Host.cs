@@ -214,7 +214,7 @@ namespace PhoneHost
                 case Selector sel: text = "item " + sel.SelectedIndex + " of " + sel.ItemList.Count; break;
             }
             if (string.IsNullOrEmpty(name) && string.IsNullOrEmpty(text) && !(e is ButtonBase)) return null;
-            string state = e is Control c && !c.IsEnabled ? " (disabled)" : "";
+            string state = (e is Control c && !c.IsEnabled ? " (disabled)" : "") + (Control.Focused == e ? " (focused)" : "");
             return e.GetType().Name + (string.IsNullOrEmpty(name) ? "" : " " + name) + (string.IsNullOrEmpty(text) ? "" : " \"" + text + "\"") + state;
         }
 

@@ -2,6 +2,7 @@
 // request to close, exceptions that escaped) and where the app package's content files lie.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Windows;
 
@@ -22,6 +23,15 @@ namespace PhoneStandIn
         }
 
         internal static void RequestExit() => ExitRequested?.Invoke();
+
+        /// <summary>The phone's region culture: the one LANG names, en-US otherwise.</summary>
+        internal static CultureInfo RegionCulture()
+        {
+            string name = Environment.GetEnvironmentVariable("LANG")?.Split('.')[0].Replace('_', '-');
+            if (string.IsNullOrEmpty(name) || !name.Contains('-')) name = "en-US";
+            try { return new CultureInfo(name); }
+            catch (CultureNotFoundException) { return new CultureInfo("en-US"); }
+        }
 
         /// <summary>The file of the app package that a content name or relative Uri names.</summary>
         internal static string ContentPath(string name)

@@ -38,6 +38,7 @@ namespace System.Windows.Threading
         internal void Run()
         {
             thread = Thread.CurrentThread;
+            thread.CurrentCulture = thread.CurrentUICulture = PhoneStandIn.Phone.RegionCulture();
             SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(this));
             while (true)
             {
