@@ -32,7 +32,7 @@ namespace PhoneHost
         private readonly List<string> log = new List<string>();
         private Dispatcher dispatcher;
         private Thread uiThread;
-        private Application app;
+        private FunShot.App app;
 
         public Host(Action<string> output = null) { this.output = output; }
 
@@ -44,18 +44,15 @@ namespace PhoneHost
         /// <summary>Everything the phone printed since the start.</summary>
         public IReadOnlyList<string> Log { get { lock (log) return log.ToList(); } }
 
-        private PhoneApplicationFrame Frame => app.RootVisual as PhoneApplicationFrame ?? (PhoneApplicationFrame)app.GetType().GetProperty("RootFrame").GetValue(app);
+        private PhoneApplicationFrame Frame => app.RootFrame;
         private PhoneApplicationService Service => app.ApplicationLifetimeObjects.OfType<PhoneApplicationService>().First();
 
         /// <summary>Loads the app, raises Launching and opens the start page the manifest names.</summary>
         public void Start()
         {
-            lock (Phone.Unhandled) Phone.Unhandled.Clear();
             Phone.Output = Print;
             Phone.ExitRequested -= OnExitRequested;
             Phone.ExitRequested += OnExitRequested;
-            IsolatedStorageSettings.Reset();
-            typeof(Microsoft.Devices.CameraButtons).GetField("ShutterKeyPressed", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.SetValue(null, null);
             dispatcher = new Dispatcher();
             Deployment.Current = new Deployment(dispatcher);
             uiThread = new Thread(dispatcher.Run) { IsBackground = true, Name = "UI" };

@@ -16,16 +16,12 @@ namespace System.Windows.Media
 {
     public enum CaptureState { Stopped, Started, Failed }
     public enum SampleAllocationMode { ReuseBuffer, NewBufferPerSample }
-    public enum PixelFormatType { Unknown, Format32bppArgb, Format8bppGrayscale }
 
     public class VideoFormat
     {
-        internal VideoFormat(int width, int height) { PixelWidth = width; PixelHeight = height; Stride = width * 4; }
+        internal VideoFormat(int width, int height) { PixelWidth = width; PixelHeight = height; }
         public int PixelWidth { get; }
         public int PixelHeight { get; }
-        public int Stride { get; }
-        public float FramesPerSecond => 10;
-        public PixelFormatType PixelFormat => PixelFormatType.Format32bppArgb;
     }
 
     public class VideoCaptureDevice
@@ -35,8 +31,6 @@ namespace System.Windows.Media
         internal string File;
 
         public string FriendlyName { get; internal set; }
-        public bool IsDefaultDevice { get; internal set; }
-        public ReadOnlyCollection<VideoFormat> SupportedFormats => new ReadOnlyCollection<VideoFormat>(new[] { new VideoFormat(Width, Height) });
 
         /// <summary>The device's picture as one frame: 640x480, bytes B, G, R, A.</summary>
         internal byte[] Frame
@@ -76,9 +70,9 @@ namespace System.Windows.Media
             if (!string.IsNullOrEmpty(folder) && Directory.Exists(folder))
             {
                 foreach (string file in Directory.GetFiles(folder).Where(IsPicture).OrderBy(f => f, StringComparer.Ordinal))
-                    devices.Add(new VideoCaptureDevice { File = file, FriendlyName = devices.Count == 0 ? "Back camera" : "Front camera", IsDefaultDevice = devices.Count == 0 });
+                    devices.Add(new VideoCaptureDevice { File = file, FriendlyName = devices.Count == 0 ? "Back camera" : "Front camera" });
             }
-            if (devices.Count == 0) devices.Add(new VideoCaptureDevice { FriendlyName = "Back camera", IsDefaultDevice = true });
+            if (devices.Count == 0) devices.Add(new VideoCaptureDevice { FriendlyName = "Back camera" });
             return new ReadOnlyCollection<VideoCaptureDevice>(devices);
         }
 
@@ -88,7 +82,6 @@ namespace System.Windows.Media
             return ext == ".jpg" || ext == ".jpeg" || ext == ".png";
         }
 
-        public static VideoCaptureDevice GetDefaultVideoCaptureDevice() => GetAvailableVideoCaptureDevices()[0];
         public static bool AllowedDeviceAccess => true;
         public static bool RequestDeviceAccess() => true;
     }
@@ -109,7 +102,6 @@ namespace System.Windows.Media
         public VideoCaptureDevice VideoCaptureDevice { get; set; }
         public CaptureState State { get; private set; }
         public event EventHandler<CaptureImageCompletedEventArgs> CaptureImageCompleted;
-        public event EventHandler<ExceptionRoutedEventArgs> CaptureFailed;
 
         public void Start()
         {
@@ -170,11 +162,6 @@ namespace System.Windows.Media
         }
     }
 
-    public class ExceptionRoutedEventArgs : RoutedEventArgs
-    {
-        public Exception ErrorException { get; internal set; }
-    }
-
     public abstract class VideoSink
     {
         private CaptureSource source;
@@ -204,15 +191,8 @@ namespace Microsoft.Devices
     public static class CameraButtons
     {
         public static event EventHandler ShutterKeyPressed;
-        public static event EventHandler ShutterKeyHalfPressed;
-        public static event EventHandler ShutterKeyReleased;
 
-        internal static void PressShutter()
-        {
-            ShutterKeyHalfPressed?.Invoke(null, EventArgs.Empty);
-            ShutterKeyPressed?.Invoke(null, EventArgs.Empty);
-            ShutterKeyReleased?.Invoke(null, EventArgs.Empty);
-        }
+        internal static void PressShutter() => ShutterKeyPressed?.Invoke(null, EventArgs.Empty);
     }
 }
 

@@ -56,11 +56,7 @@ namespace System.Windows.Controls
         public List<RowDefinition> RowDefinitions { get; } = new List<RowDefinition>();
         public List<ColumnDefinition> ColumnDefinitions { get; } = new List<ColumnDefinition>();
 
-        public static void SetRow(FrameworkElement element, int value) => element.SetValue(RowProperty, value);
-        public static int GetRow(FrameworkElement element) => (int)element.GetValue(RowProperty);
         public static void SetColumn(FrameworkElement element, int value) => element.SetValue(ColumnProperty, value);
-        public static int GetColumn(FrameworkElement element) => (int)element.GetValue(ColumnProperty);
-        public static void SetRowSpan(FrameworkElement element, int value) => element.SetValue(RowSpanProperty, value);
     }
 
     public class Canvas : Panel
@@ -68,41 +64,21 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty LeftProperty = DependencyProperty.RegisterAttached("Left", typeof(double), typeof(Canvas), null);
         public static readonly DependencyProperty TopProperty = DependencyProperty.RegisterAttached("Top", typeof(double), typeof(Canvas), null);
 
-        public static void SetLeft(UIElement element, double length) => element.SetValue(LeftProperty, length);
         public static double GetLeft(UIElement element) => (double)element.GetValue(LeftProperty);
-        public static void SetTop(UIElement element, double length) => element.SetValue(TopProperty, length);
         public static double GetTop(UIElement element) => (double)element.GetValue(TopProperty);
     }
 
     public class StackPanel : Panel { public Orientation Orientation { get; set; } }
 
-    [ContentProperty("Child")]
-    public class Border : FrameworkElement
-    {
-        private UIElement child;
-        public UIElement Child { get => child; set { Release(child); child = value; Adopt(value); } }
-        public Brush Background { get; set; }
-        public Brush BorderBrush { get; set; }
-        public Thickness BorderThickness { get; set; }
-        public CornerRadius CornerRadius { get; set; }
-        public Thickness Padding { get; set; }
-        internal override IEnumerable<UIElement> LogicalChildren => child == null ? Enumerable.Empty<UIElement>() : new[] { child };
-    }
-
     public class Control : FrameworkElement
     {
         public Brush Foreground { get; set; }
         public Brush Background { get; set; }
-        public Brush BorderBrush { get; set; }
         public Thickness BorderThickness { get; set; }
         public Thickness Padding { get; set; }
         public double FontSize { get; set; } = 20;
         public FontFamily FontFamily { get; set; }
-        public FontWeight FontWeight { get; set; }
         public bool IsEnabled { get; set; } = true;
-        public bool IsTabStop { get; set; } = true;
-        public HorizontalAlignment HorizontalContentAlignment { get; set; }
-        public VerticalAlignment VerticalContentAlignment { get; set; }
 
         /// <summary>The control that has the keyboard focus.</summary>
         internal static Control Focused;
@@ -138,11 +114,7 @@ namespace System.Windows.Controls
 
     public class Button : ButtonBase { }
 
-    public class HyperlinkButton : ButtonBase
-    {
-        public Uri NavigateUri { get; set; }
-        public string TargetName { get; set; }
-    }
+    public class HyperlinkButton : ButtonBase { }
 
     public class ToggleButton : ButtonBase
     {
@@ -176,7 +148,6 @@ namespace System.Windows.Controls
         public Brush Foreground { get; set; }
         public TextAlignment TextAlignment { get; set; }
         public TextWrapping TextWrapping { get; set; }
-        public Thickness Padding { get; set; }
     }
 
     public delegate void TextChangedEventHandler(object sender, TextChangedEventArgs e);
@@ -192,9 +163,6 @@ namespace System.Windows.Controls
             set { if (text == value) return; text = value ?? ""; TextChanged?.Invoke(this, new TextChangedEventArgs { OriginalSource = this }); }
         }
         public TextWrapping TextWrapping { get; set; }
-        public bool AcceptsReturn { get; set; }
-        public int MaxLength { get; set; }
-        public bool IsReadOnly { get; set; }
     }
 
     public class PasswordBox : Control
@@ -217,15 +185,11 @@ namespace System.Windows.Controls
     public class ProgressBar : Control
     {
         public bool IsIndeterminate { get; set; }
-        public double Value { get; set; }
-        public double Minimum { get; set; }
-        public double Maximum { get; set; } = 100;
     }
 
     public class ScrollViewer : ContentControl
     {
         public static readonly DependencyProperty VerticalScrollBarVisibilityProperty = DependencyProperty.RegisterAttached("VerticalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(ScrollViewer), new PropertyMetadata(ScrollBarVisibility.Visible));
-        public static readonly DependencyProperty HorizontalScrollBarVisibilityProperty = DependencyProperty.RegisterAttached("HorizontalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(ScrollViewer), new PropertyMetadata(ScrollBarVisibility.Disabled));
 
         public ScrollBarVisibility VerticalScrollBarVisibility
         {
@@ -334,7 +298,6 @@ namespace System.Windows.Controls
         internal override void OnItemsChanged() => ResetSelection(-1);
     }
 
-    public class ListBoxItem : ContentControl { }
 }
 
 namespace System.Windows.Shapes
@@ -345,15 +308,9 @@ namespace System.Windows.Shapes
         public Brush Stroke { get; set; }
         public double StrokeThickness { get; set; } = 1;
         public PenLineCap StrokeStartLineCap { get; set; }
-        public PenLineCap StrokeEndLineCap { get; set; }
-        public Stretch Stretch { get; set; }
     }
 
-    public class Rectangle : Shape
-    {
-        public double RadiusX { get; set; }
-        public double RadiusY { get; set; }
-    }
+    public class Rectangle : Shape { }
 
     public class Ellipse : Shape { }
 }

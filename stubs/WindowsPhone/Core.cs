@@ -55,8 +55,6 @@ namespace System.Windows
     public struct FontWeight { internal int Weight; }
     public static class FontWeights
     {
-        public static FontWeight Normal => new FontWeight { Weight = 400 };
-        public static FontWeight SemiBold => new FontWeight { Weight = 600 };
         public static FontWeight Bold => new FontWeight { Weight = 700 };
     }
 
@@ -96,15 +94,6 @@ namespace System.Windows
         public double Top => Y;
         public double Right => X + Width;
         public double Bottom => Y + Height;
-    }
-
-    public struct CornerRadius
-    {
-        public CornerRadius(double uniform) { TopLeft = TopRight = BottomRight = BottomLeft = uniform; }
-        public double TopLeft { get; set; }
-        public double TopRight { get; set; }
-        public double BottomRight { get; set; }
-        public double BottomLeft { get; set; }
     }
 
     public struct Duration
@@ -158,8 +147,6 @@ namespace System.Windows
 
         public Dispatcher Dispatcher => Deployment.Current.Dispatcher;
 
-        public bool CheckAccess() => Dispatcher.CheckAccess();
-
         public object GetValue(DependencyProperty dp) => values.TryGetValue(dp, out object v) ? v : dp.DefaultValue;
 
         public void SetValue(DependencyProperty dp, object value) { values[dp] = value; }
@@ -191,7 +178,6 @@ namespace System.Windows
         public Visibility Visibility { get => (Visibility)GetValue(VisibilityProperty); set => SetValue(VisibilityProperty, value); }
         public bool IsHitTestVisible { get; set; } = true;
         public Transform RenderTransform { get; set; }
-        public Point RenderTransformOrigin { get; set; }
         public CacheMode CacheMode { get; set; }
 
         public event EventHandler<GestureEventArgs> Tap;
@@ -254,10 +240,6 @@ namespace System.Windows
         private Dictionary<string, object> nameScope;
         public double Width { get; set; } = double.NaN;
         public double Height { get; set; } = double.NaN;
-        public double MinWidth { get; set; }
-        public double MinHeight { get; set; }
-        public double ActualWidth => double.IsNaN(Width) ? 0 : Width;
-        public double ActualHeight => double.IsNaN(Height) ? 0 : Height;
         public Thickness Margin { get; set; }
         public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
         public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
@@ -301,7 +283,6 @@ namespace System.Windows
         public Style() { }
         public Style(Type targetType) { TargetType = targetType; }
         public Type TargetType { get; set; }
-        public Style BasedOn { get; set; }
         public List<Setter> Setters { get; } = new List<Setter>();
     }
 
@@ -310,8 +291,6 @@ namespace System.Windows
     {
         internal System.Xml.Linq.XElement Xaml;
         internal object Component;
-
-        public DependencyObject LoadContent() => LoadContent(null);
 
         internal DependencyObject LoadContent(object dataContext)
         {
@@ -339,10 +318,6 @@ namespace System.Windows
             set => items[key] = value;
         }
 
-        public void Add(object key, object value) => items.Add(key, value);
-        public bool Contains(object key) => items.ContainsKey(key) || (FallsBackToTheme && key is string s && ThemeResources.TryGet(s, out _));
-        public bool Remove(object key) => items.Remove(key);
-        public int Count => items.Count;
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
@@ -352,8 +327,6 @@ namespace System.Windows
         public Exception ExceptionObject { get; set; }
         public bool Handled { get; set; }
     }
-
-    public class StartupEventArgs : EventArgs { }
 
     public class Deployment : DependencyObject
     {
@@ -390,8 +363,6 @@ namespace System.Windows
         }
 
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
-        public event StartupEventHandler Startup;
-        public event EventHandler Exit;
 
         /// <summary>Passes an exception that escaped a handler to the app, as the phone does.</summary>
         internal void RaiseUnhandledException(Exception ex)
@@ -418,18 +389,14 @@ namespace System.Windows
         }
     }
 
-    public delegate void StartupEventHandler(object sender, StartupEventArgs e);
+    public enum MessageBoxResult { None = 0, OK = 1 }
 
-    public enum MessageBoxButton { OK, OKCancel }
-    public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
-
+    /// <summary>The host prints the message.</summary>
     public static class MessageBox
     {
-        public static MessageBoxResult Show(string messageBoxText) => Show(messageBoxText, "", MessageBoxButton.OK);
-
-        public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
+        public static MessageBoxResult Show(string messageBoxText)
         {
-            PhoneStandIn.Phone.Print("MessageBox: " + (string.IsNullOrEmpty(caption) ? "" : caption + ": ") + messageBoxText);
+            PhoneStandIn.Phone.Print("MessageBox: " + messageBoxText);
             return MessageBoxResult.OK;
         }
     }

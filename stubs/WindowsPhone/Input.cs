@@ -3,7 +3,7 @@ using System;
 
 namespace System.Windows.Input
 {
-    public enum Key { None = 0, Back = 1, Tab = 2, Enter = 3, Shift = 4, Ctrl = 5, Alt = 6, Escape = 8, Space = 9, Unknown = 255 }
+    public enum Key { None = 0, Back = 1, Tab = 2, Enter = 3, Escape = 8, Space = 9 }
 
     public class GestureEventArgs : RoutedEventArgs
     {
@@ -25,7 +25,6 @@ namespace System.Windows.Input
     {
         public KeyEventArgs(Key key) { Key = key; }
         public Key Key { get; }
-        public int PlatformKeyCode => (int)Key;
         public bool Handled { get; set; }
     }
 
@@ -43,6 +42,5 @@ namespace Samsung.UI.Controls
     {
         public System.Windows.Media.ImageSource NormalImage { get; set; }
         public System.Windows.Media.ImageSource PressedImage { get; set; }
-        public System.Windows.Media.ImageSource DisabledImage { get; set; }
     }
 }

@@ -17,17 +17,9 @@ namespace System.IO.IsolatedStorage
         public static IsolatedStorageSettings ApplicationSettings => current ?? (current = Read());
 
         public object this[string key] { get => values[key]; set => values[key] = value; }
-        public int Count => values.Count;
         public bool Contains(string key) => values.ContainsKey(key);
         public void Add(string key, object value) => values.Add(key, value);
         public bool Remove(string key) => values.Remove(key);
-        public void Clear() => values.Clear();
-        public bool TryGetValue<T>(string key, out T value)
-        {
-            bool found = values.TryGetValue(key, out object v) && v is T;
-            value = found ? (T)v : default;
-            return found;
-        }
 
         public void Save()
         {
@@ -49,8 +41,5 @@ namespace System.IO.IsolatedStorage
         private static IsolatedStorageSettings Read() => new IsolatedStorageSettings(Load());
 
         private static DataContractSerializer Serializer() => new DataContractSerializer(typeof(Dictionary<string, object>), new[] { typeof(string), typeof(bool), typeof(int), typeof(long), typeof(double), typeof(DateTime) });
-
-        /// <summary>Forgets the copy in memory, as a new start of the app does.</summary>
-        internal static void Reset() => current = null;
     }
 }

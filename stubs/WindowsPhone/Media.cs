@@ -27,12 +27,6 @@ namespace System.Windows.Media
         public static Color Black => Color.FromArgb(255, 0, 0, 0);
         public static Color White => Color.FromArgb(255, 255, 255, 255);
         public static Color Gray => Color.FromArgb(255, 128, 128, 128);
-        public static Color DarkGray => Color.FromArgb(255, 169, 169, 169);
-        public static Color LightGray => Color.FromArgb(255, 211, 211, 211);
-        public static Color Red => Color.FromArgb(255, 255, 0, 0);
-        public static Color Green => Color.FromArgb(255, 0, 128, 0);
-        public static Color Blue => Color.FromArgb(255, 0, 0, 255);
-        public static Color Yellow => Color.FromArgb(255, 255, 255, 0);
         public static Color Transparent => Color.FromArgb(0, 255, 255, 255);
 
         /// <summary>Reads "#AARRGGBB", "#RRGGBB" or a colour's name.</summary>
@@ -51,10 +45,7 @@ namespace System.Windows.Media
         }
     }
 
-    public abstract class Brush : DependencyObject
-    {
-        public double Opacity { get; set; } = 1;
-    }
+    public abstract class Brush : DependencyObject { }
 
     public class SolidColorBrush : Brush
     {
@@ -103,13 +94,13 @@ namespace System.Windows.Media.Animation
 {
     public enum EasingMode { EaseOut, EaseIn, EaseInOut }
 
-    public interface IEasingFunction { double Ease(double normalizedTime); }
+    public interface IEasingFunction { }
 
+    /// <summary>Kept for the animation; the stand-in sets values at their times without easing.</summary>
     public class ExponentialEase : IEasingFunction
     {
         public double Exponent { get; set; } = 2;
         public EasingMode EasingMode { get; set; }
-        public double Ease(double normalizedTime) => normalizedTime;
     }
 
     public struct KeyTime
@@ -122,7 +113,6 @@ namespace System.Windows.Media.Animation
     public abstract class Timeline : DependencyObject
     {
         public Duration Duration { get; set; }
-        public TimeSpan? BeginTime { get; set; }
         public event EventHandler Completed;
         internal void RaiseCompleted() => Completed?.Invoke(this, EventArgs.Empty);
 
@@ -137,7 +127,6 @@ namespace System.Windows.Media.Animation
     {
         public double? From { get; set; }
         public double? To { get; set; }
-        public double? By { get; set; }
         public IEasingFunction EasingFunction { get; set; }
 
         internal override IEnumerable<(TimeSpan, object)> Steps
@@ -184,7 +173,6 @@ namespace System.Windows.Media.Animation
         public List<Timeline> Children { get; } = new List<Timeline>();
 
         public static void SetTarget(Timeline timeline, DependencyObject target) => timeline.SetValue(TargetProperty, target);
-        public static void SetTargetName(Timeline element, string name) => element.SetValue(TargetNameProperty, name);
         public static void SetTargetProperty(Timeline element, PropertyPath path) => element.SetValue(TargetPropertyProperty, path);
 
         internal override TimeSpan Length => Duration.HasTimeSpan ? Duration.TimeSpan : Children.Select(c => c.Length).DefaultIfEmpty().Max();
@@ -209,9 +197,6 @@ namespace System.Windows.Media.Animation
             foreach (DispatcherTimer t in pending) t.Stop();
             pending.Clear();
         }
-
-        public void Pause() { }
-        public void Resume() { }
 
         private void Apply(Timeline child, object value)
         {

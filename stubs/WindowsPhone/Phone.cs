@@ -17,20 +17,12 @@ namespace System.Windows.Navigation
 
     public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
     public delegate void NavigationFailedEventHandler(object sender, NavigationFailedEventArgs e);
-    public delegate void NavigatingCancelEventHandler(object sender, NavigatingCancelEventArgs e);
 
     public class NavigationEventArgs : EventArgs
     {
         public NavigationEventArgs(object content, Uri uri) { Content = content; Uri = uri; }
         public object Content { get; }
         public Uri Uri { get; }
-        public NavigationMode NavigationMode { get; internal set; }
-        public bool IsNavigationInitiator { get; internal set; } = true;
-    }
-
-    public class NavigatingCancelEventArgs : CancelEventArgs
-    {
-        public Uri Uri { get; internal set; }
         public NavigationMode NavigationMode { get; internal set; }
     }
 
@@ -64,7 +56,6 @@ namespace System.Windows.Navigation
         public void GoBack() => frame.GoBack();
         public bool CanGoBack => frame.CanGoBack;
         public Uri CurrentSource => frame.CurrentSource;
-        public Uri Source => frame.CurrentSource;
         public IEnumerable<JournalEntry> BackStack => frame.BackStack;
         public JournalEntry RemoveBackEntry() => frame.RemoveBackEntry();
     }
@@ -85,7 +76,6 @@ namespace Microsoft.Phone.Controls
 
         protected virtual void OnNavigatedTo(NavigationEventArgs e) { }
         protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
-        protected virtual void OnNavigatingFrom(NavigatingCancelEventArgs e) { }
         protected virtual void OnBackKeyPress(CancelEventArgs e) { }
 
         internal void NavigatedTo(NavigationEventArgs e) => OnNavigatedTo(e);
@@ -105,12 +95,8 @@ namespace Microsoft.Phone.Controls
 
         public event NavigatedEventHandler Navigated;
         public event NavigationFailedEventHandler NavigationFailed;
-        public event NavigatingCancelEventHandler Navigating;
-        public event EventHandler<ObscuredEventArgs> Obscured;
-        public event EventHandler Unobscured;
 
         public Uri CurrentSource { get; private set; }
-        public Uri Source => CurrentSource;
         public bool CanGoBack => backStack.Count > 0;
         public IEnumerable<JournalEntry> BackStack => Enumerable.Reverse(backStack).ToList();
         internal PhoneApplicationPage CurrentPage => Content as PhoneApplicationPage;
@@ -224,12 +210,9 @@ namespace Microsoft.Phone.Controls
         }
     }
 
-    public class ObscuredEventArgs : EventArgs { }
-
     [ContentProperty("Items")]
     public class Pivot : Selector
     {
-        public object Title { get; set; }
 
         internal override IEnumerable<UIElement> ShownChildren => SelectedItem is UIElement e ? new[] { e } : Enumerable.Empty<UIElement>();
 
@@ -240,17 +223,9 @@ namespace Microsoft.Phone.Controls
         }
     }
 
-    public class PivotItem : ContentControl
-    {
-        public object Header { get; set; }
-    }
+    public class PivotItem : ContentControl { }
 
-    public class WrapPanel : Panel
-    {
-        public Orientation Orientation { get; set; } = Orientation.Horizontal;
-        public double ItemWidth { get; set; } = double.NaN;
-        public double ItemHeight { get; set; } = double.NaN;
-    }
+    public class WrapPanel : Panel { }
 
     public class NavigatingEventArgs : CancelEventArgs
     {
@@ -275,8 +250,6 @@ namespace Microsoft.Phone.Controls
         event EventHandler Completed;
         void Begin();
         void Stop();
-        void Pause();
-        void Resume();
     }
 
     /// <summary>The toolkit's slide: its transition completes after its duration.</summary>
@@ -292,8 +265,6 @@ namespace Microsoft.Phone.Controls
             public event EventHandler Completed;
             public void Begin() { Stop(); timer = System.Windows.Threading.DispatcherTimer.Once(TimeSpan.FromMilliseconds(250), () => Completed?.Invoke(this, EventArgs.Empty)); }
             public void Stop() { timer?.Stop(); }
-            public void Pause() { }
-            public void Resume() { }
         }
     }
 }
@@ -347,7 +318,7 @@ namespace Microsoft.Phone.Shell
 
     public class LaunchingEventArgs : EventArgs { }
     public class ClosingEventArgs : EventArgs { }
-    public class ActivatedEventArgs : EventArgs { public bool IsApplicationInstancePreserved { get; internal set; } }
+    public class ActivatedEventArgs : EventArgs { }
     public class DeactivatedEventArgs : EventArgs { }
 
     /// <summary>The app's lifetime events, which the host raises.</summary>
@@ -357,8 +328,6 @@ namespace Microsoft.Phone.Shell
         public static PhoneApplicationService Current { get; private set; }
 
         public IdleDetectionMode UserIdleDetectionMode { get; set; }
-        public IdleDetectionMode ApplicationIdleDetectionMode { get; set; }
-        public IDictionary<string, object> State { get; } = new Dictionary<string, object>();
 
         public event EventHandler<LaunchingEventArgs> Launching;
         public event EventHandler<ClosingEventArgs> Closing;
@@ -367,16 +336,13 @@ namespace Microsoft.Phone.Shell
 
         internal void RaiseLaunching() => Launching?.Invoke(this, new LaunchingEventArgs());
         internal void RaiseClosing() => Closing?.Invoke(this, new ClosingEventArgs());
-        internal void RaiseActivated() => Activated?.Invoke(this, new ActivatedEventArgs { IsApplicationInstancePreserved = true });
+        internal void RaiseActivated() => Activated?.Invoke(this, new ActivatedEventArgs());
         internal void RaiseDeactivated() => Deactivated?.Invoke(this, new DeactivatedEventArgs());
     }
 
     public static class SystemTray
     {
         public static readonly DependencyProperty IsVisibleProperty = DependencyProperty.RegisterAttached("IsVisible", typeof(bool), typeof(SystemTray), new PropertyMetadata(true));
-        public static bool IsVisible { get; set; } = true;
-        public static void SetIsVisible(DependencyObject element, bool isVisible) => element.SetValue(IsVisibleProperty, isVisible);
-        public static bool GetIsVisible(DependencyObject element) => (bool)element.GetValue(IsVisibleProperty);
     }
 }
 
@@ -386,7 +352,6 @@ namespace Microsoft.Phone.Tasks
     public sealed class WebBrowserTask
     {
         public Uri Uri { get; set; }
-        public string URL { get => Uri?.ToString(); set => Uri = new Uri(value, UriKind.Absolute); }
         public void Show() => PhoneStandIn.Phone.Print("WebBrowserTask: " + Uri);
     }
 }
@@ -398,16 +363,8 @@ namespace Microsoft.Phone.Info
         private static readonly Dictionary<string, object> values = new Dictionary<string, object>
         {
             ["DeviceName"] = "PhoneStandIn",
-            ["DeviceManufacturer"] = "StandIn",
-            ["DeviceFirmwareVersion"] = "1.0",
-            ["DeviceHardwareVersion"] = "1.0",
-            ["DeviceTotalMemory"] = 512L * 1024 * 1024,
-            ["ApplicationCurrentMemoryUsage"] = 0L,
-            ["ApplicationPeakMemoryUsage"] = 0L,
         };
 
         public static object GetValue(string propertyName) => values[propertyName];
-
-        public static bool TryGetValue(string propertyName, out object propertyValue) => values.TryGetValue(propertyName, out propertyValue);
     }
 }

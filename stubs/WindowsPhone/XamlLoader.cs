@@ -171,10 +171,9 @@ namespace PhoneStandIn
             if (type == typeof(double)) return text == "Auto" ? double.NaN : double.Parse(text, inv);
             if (type == typeof(int)) return int.Parse(text, inv);
             if (type == typeof(bool)) return bool.Parse(text);
-            if (type == typeof(Thickness) || type == typeof(CornerRadius))
+            if (type == typeof(Thickness))
             {
                 double[] v = text.Split(',', ' ').Where(s => s.Length > 0).Select(s => double.Parse(s, inv)).ToArray();
-                if (type == typeof(CornerRadius)) return new CornerRadius(v[0]);
                 return v.Length == 1 ? new Thickness(v[0]) : v.Length == 2 ? new Thickness(v[0], v[1], v[0], v[1]) : new Thickness(v[0], v[1], v[2], v[3]);
             }
             if (type == typeof(Color)) return Colors.Parse(text);

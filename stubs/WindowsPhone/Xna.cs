@@ -57,7 +57,6 @@ namespace Microsoft.Xna.Framework.Audio
         }
 
         public bool Play() => true;
-        public bool Play(float volume, float pitch, float pan) => true;
         public void Dispose() { }
     }
 }
@@ -70,7 +69,6 @@ namespace Microsoft.Xna.Framework.Media
         internal Picture(string file) { this.file = file; }
 
         public string Name => Path.GetFileName(file);
-        public DateTime Date => File.GetLastWriteTime(file);
 
         public Stream GetImage() => new MemoryStream(File.ReadAllBytes(file));
 
@@ -90,14 +88,12 @@ namespace Microsoft.Xna.Framework.Media
         public void Dispose() { }
     }
 
-    public sealed class PictureCollection : IEnumerable<Picture>, IDisposable
+    public sealed class PictureCollection : IDisposable
     {
         private readonly List<Picture> pictures;
         internal PictureCollection(List<Picture> pictures) { this.pictures = pictures; }
         public int Count => pictures.Count;
         public Picture this[int index] => pictures[index];
-        public IEnumerator<Picture> GetEnumerator() => pictures.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public void Dispose() { }
     }
 
@@ -124,8 +120,6 @@ namespace Microsoft.Xna.Framework.Media
             using (FileStream target = File.Create(file)) source.CopyTo(target);
             return new Picture(file);
         }
-
-        public Picture SavePicture(string name, byte[] source) => SavePicture(name, new MemoryStream(source));
 
         public void Dispose() { }
     }
