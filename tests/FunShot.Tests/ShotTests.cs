@@ -75,8 +75,7 @@ namespace FunShot.Tests
             Assert.True(phone.Shows("TextBlock txbTimer \"ON\""));
             phone.Do("tap gridCapture");
             Assert.True(phone.Shows("TextBlock txtCapture \"3\""));
-            phone.Do("wait 650");
-            Assert.True(phone.Shows("TextBlock txtCapture \"2\""));
+            phone.WaitFor("TextBlock txtCapture \"2\"", 1000);
             phone.Do("tap gridCapture", "wait 1500");
             var shown = phone.Show();
             Assert.Contains("TextBlock txtCapture \"Start\"", shown);
@@ -142,12 +141,15 @@ namespace FunShot.Tests
         public void SwitchCameraShowsTheOtherDeviceAndBack()
         {
             using var phone = new Phone(true, new[] { SKColors.Red }, new[] { SKColors.Blue }).Start();
-            phone.Do("tap btnHelp", "tap btnPrevEffects", "tap 10", "wait 300");
-            using (SKBitmap back = phone.Picture("imgFull")) Near(SKColors.Red, back.GetPixel(90, 150));
-            phone.Do("tap imgFull", "wait 400", "appbar 0", "tap 10", "wait 300");
-            using (SKBitmap front = phone.Picture("imgFull")) Near(SKColors.Blue, front.GetPixel(90, 150));
-            phone.Do("tap imgFull", "wait 400", "appbar 0", "tap 10", "wait 300");
-            using (SKBitmap again = phone.Picture("imgFull")) Near(SKColors.Red, again.GetPixel(90, 150));
+            phone.Do("tap btnHelp", "tap btnPrevEffects");
+            foreach (SKColor device in new[] { SKColors.Red, SKColors.Blue, SKColors.Red })
+            {
+                // A full-view frame, 180x300, comes only from the camera that runs since the tap.
+                phone.Do("tap 10");
+                phone.WaitFor("Image imgFull \"bitmap 180x300\"");
+                using (SKBitmap full = phone.Picture("imgFull")) Near(device, full.GetPixel(90, 150));
+                phone.Do("tap imgFull", "wait 400", "appbar 0");
+            }
         }
 
         [Fact]

@@ -83,7 +83,8 @@ namespace FunShot.Tests
             phone.Do("appbar 0", "wait 500");
             AssertCorners(Tile(phone, 2), SKColors.White, new SKColor(0, 255, 0), SKColors.Blue, SKColors.Red);
 
-            phone.Do("tap 10", "wait 400");
+            phone.Do("tap 10");
+            phone.WaitFor("Image imgFull \"bitmap 180x300\"");
             using SKBitmap full = phone.Picture("imgFull");
             Assert.Equal((180, 300), (full.Width, full.Height));
             AssertCorners(full, SKColors.White, new SKColor(0, 255, 0), SKColors.Blue, SKColors.Red);
@@ -107,9 +108,9 @@ namespace FunShot.Tests
         public void FullViewShowsTheTappedEffectLargeUntilItIsTapped()
         {
             using var phone = new Phone().Start();
-            phone.Do("tap btnHelp", "tap 1", "wait 300");
+            phone.Do("tap btnHelp", "tap 1");
+            phone.WaitFor("Image imgFull \"bitmap 180x300\"");
             var shown = phone.Show();
-            Assert.Contains("Image imgFull \"bitmap 180x300\"", shown);
             Assert.Contains("TextBlock txtEffect \"Effect Pinch\"", shown);
             Assert.Contains(shown, l => l.StartsWith("Grid gridCapture"));
             Assert.Contains("TextBlock txbTimer \"ON\"", shown);
