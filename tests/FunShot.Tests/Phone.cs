@@ -54,6 +54,7 @@ namespace FunShot.Tests
         /// <summary>Starts the app: a new load of the app and the stand-in, as the phone's start is.</summary>
         public Phone Start()
         {
+            if (host != null) Assert.Empty(Errors);
             Environment.SetEnvironmentVariable("PHONE_CAMERA", Camera);
             Environment.SetEnvironmentVariable("PHONE_PICTURES", Pictures);
             var context = new PhoneContext("phone" + Interlocked.Increment(ref count));
