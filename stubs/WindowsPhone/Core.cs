@@ -302,7 +302,7 @@ namespace System.Windows
 
     /// <summary>Keyed resources; a missing key answers null, and the application's dictionary falls
     /// back to the phone's theme resources.</summary>
-    public class ResourceDictionary : IEnumerable
+    public class ResourceDictionary
     {
         private readonly Dictionary<object, object> items = new Dictionary<object, object>();
         internal bool FallsBackToTheme;
@@ -317,8 +317,6 @@ namespace System.Windows
             }
             set => items[key] = value;
         }
-
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
