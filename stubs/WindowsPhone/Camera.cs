@@ -157,8 +157,7 @@ namespace System.Windows.Media
         {
             CaptureSource[] all;
             lock (Running) all = Running.ToArray();
-            foreach (CaptureSource s in all) { s.running = false; s.sender?.Join(); s.State = CaptureState.Stopped; }
-            lock (Running) Running.Clear();
+            foreach (CaptureSource s in all) s.Stop();
         }
     }
 
