@@ -28,6 +28,13 @@ namespace FunShot.Tests
             return phone;
         }
 
+        /// <summary>From the share page, signs in to the password site and opens the upload page.</summary>
+        private static void SignInToPhotobucket(Phone phone)
+        {
+            phone.Do("select lstSites 0", "type txbEmail alice@example.com", "type pwbPassWord secret", "appbar 0");
+            phone.WaitFor("page /NewShare/ShareUploadDetailPage.xaml");
+        }
+
         private static void Upload(Phone phone, string title)
         {
             Assert.True(phone.Shows("page /NewShare/ShareUploadDetailPage.xaml"));
@@ -88,8 +95,7 @@ namespace FunShot.Tests
         {
             using var relay = new Relay();
             using Phone phone = SharePage();
-            phone.Do("select lstSites 0", "type txbEmail alice@example.com", "type pwbPassWord secret", "appbar 0");
-            phone.WaitFor("page /NewShare/ShareUploadDetailPage.xaml");
+            SignInToPhotobucket(phone);
             phone.Do("back", "wait 100", "select lstSites 1", "tap btnOK");
             phone.WaitFor("page /NewShare/ShareUploadDetailPage.xaml?siteID=picasa");
             phone.Do("back", "wait 100", "select lstSites 0");
@@ -114,8 +120,7 @@ namespace FunShot.Tests
         {
             using var relay = new Relay();
             using Phone phone = SharePage();
-            phone.Do("select lstSites 0", "type txbEmail alice@example.com", "type pwbPassWord secret", "appbar 0");
-            phone.WaitFor("page /NewShare/ShareUploadDetailPage.xaml");
+            SignInToPhotobucket(phone);
             phone.Do("back", "wait 100", "back", "wait 100", "menu 0", "wait 100");
             Assert.True(phone.Shows("page /SettingPage.xaml"));
 
@@ -136,8 +141,7 @@ namespace FunShot.Tests
         {
             var relay = new Relay();
             using Phone phone = SharePage();
-            phone.Do("select lstSites 0", "type txbEmail alice@example.com", "type pwbPassWord secret", "appbar 0");
-            phone.WaitFor("page /NewShare/ShareUploadDetailPage.xaml");
+            SignInToPhotobucket(phone);
             relay.Stop();
 
             phone.Do("appbar 0");
