@@ -104,8 +104,9 @@ namespace FunShot {
                         ctrPopUp.Message = Resource.WP7_FUNSHOT_ALLOWCONNECTION;
                         ctrPopUp.PopType = PopUpControl.PopUpType.ONEBUTTON;
                         ctrPopUp.FirstButtonText = Resource.WP7_FUNSHOT_CONNECT;
-                        // The handler is added each time this path runs, so repeated selections
-                        // may stack up duplicate handlers on the popup.
+                        // Earlier handlers are cleared first, so repeated selections do not stack
+                        // them on the popup.
+                        ctrPopUp.SetEventNull();
                         ctrPopUp.FirstButtonClick += new System.Windows.RoutedEventHandler(ctrPopUp_LogInButtonClick);
                         ctrPopUp.Show();
                      } else {
@@ -119,6 +120,7 @@ namespace FunShot {
                   ctrPopUp.Message = Resource.WP7_FUNSHOT_ERRMSGCONNECT;
                   ctrPopUp.PopType = PopUpControl.PopUpType.ONEBUTTON;
                   ctrPopUp.FirstButtonText = Resource.WP7_FUNSHOT_DONE;
+                  ctrPopUp.SetEventNull();
                   ctrPopUp.FirstButtonClick += new System.Windows.RoutedEventHandler(ctrPopUp_OKButtonClick);
                   ctrPopUp.Show();
                }

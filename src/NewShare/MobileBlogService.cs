@@ -258,7 +258,8 @@ namespace FunShot.NewShare
         {
             String cultureName = System.Globalization.CultureInfo.CurrentCulture.Name;
             string separatingChars = "-";
-            string nationCode =  cultureName.Split(separatingChars.ToCharArray()).GetValue(1).ToString();
+            // The region is the last part of the name ("zh-Hans-CN" gives "CN"); a name without one gives "".
+            string nationCode =  cultureName.Split(separatingChars.ToCharArray()).Skip(1).LastOrDefault() ?? "";
  
             return nationCode;
         }
@@ -284,7 +285,7 @@ namespace FunShot.NewShare
             }
         }
 
-        private async Task<Stream> HttpPostAsync(string uri)
+        private async Task<Stream> HttpPostAsync(string uri, string form = null)
         {
             lastErrorMessage = "";
             lastErrorCode = "";
@@ -297,6 +298,16 @@ namespace FunShot.NewShare
                 httpRequest.CookieContainer = new CookieContainer();
 
                 MakeRequestHeaders(httpRequest);
+
+                // Sign-in details go in the form body, so that they are not part of the address.
+                if (form != null)
+                {
+                    byte[] body = Encoding.UTF8.GetBytes(form);
+                    using (var requestStream = await httpRequest.GetRequestStreamAsync())
+                    {
+                        await requestStream.WriteAsync(body, 0, body.Length);
+                    }
+                }
 
                 var responseTask = httpRequest.GetResponseAsync();                
                 var response = await responseTask;
@@ -328,7 +339,7 @@ namespace FunShot.NewShare
                 string[] pairs = param.Split('&');
                 for (int i = 0; i < pairs.Length; i++)
                 {
-                    string[] value = pairs[i].Split('=');
+                    string[] value = Array.ConvertAll(pairs[i].Split('='), Uri.UnescapeDataString);
 
                     buffer = textEncoding.GetBytes(boundary);
                     ms.Write(buffer, 0, buffer.Length);
@@ -351,7 +362,7 @@ namespace FunShot.NewShare
                         if (stream != null)
                         {
                             byte[] bytedArray = new byte[stream.Length];
-                            stream.Read(bytedArray, 0, (int)stream.Length);
+                            stream.ReadExactly(bytedArray, 0, (int)stream.Length);
                             ms.Write(bytedArray, 0, bytedArray.Length);
 
                             StringBuilder sb2 = new StringBuilder();
@@ -453,9 +464,9 @@ namespace FunShot.NewShare
                 string param;
  
                 uri = "http://" + mobileblogServerAddress + "/mblog/v1/auth/login";
-                param = "?site=" + siteID + "&userId=" + userID + "&password=" + password;
+                param = "site=" + Uri.EscapeDataString(siteID) + "&userId=" + Uri.EscapeDataString(userID) + "&password=" + Uri.EscapeDataString(password);
 
-                var stream = await HttpPostAsync(uri + param);
+                using (var stream = await HttpPostAsync(uri, param))
                 {
                     if (stream != null)
                     {
@@ -498,7 +509,7 @@ namespace FunShot.NewShare
                 uri = "http://" + mobileblogServerAddress + "/mblog/v1/oauth/login";
                 param = "?site=" + siteID + "&skipResult=true";
 
-                var stream = await HttpPostAsync(uri + param);
+                using (var stream = await HttpPostAsync(uri + param))
                 {
                     if (stream != null)
                     {
@@ -537,9 +548,9 @@ namespace FunShot.NewShare
                 string param;
 
                 uri = "http://" + mobileblogServerAddress + "/mblog/v1/auth/logout";
-                param = "?site=" + siteID + "&userId=" + userID;
+                param = "site=" + Uri.EscapeDataString(siteID) + "&userId=" + Uri.EscapeDataString(userID);
 
-                var stream = await HttpPostAsync(uri + param);
+                using (var stream = await HttpPostAsync(uri, param))
                 {
                     if (stream != null)
                     {
@@ -580,7 +591,7 @@ namespace FunShot.NewShare
                 uri = "http://" + mobileblogServerAddress + "/mblog/v1/auth/logincheck";
                 param = "?site=" + siteID;
 
-                var stream = await HttpPostAsync(uri + param);
+                using (var stream = await HttpPostAsync(uri + param))
                 {
                     if (stream != null)
                     {
@@ -617,9 +628,9 @@ namespace FunShot.NewShare
                 string param;
 
                 uri = "http://" + mobileblogServerAddress + "/mblog/v1/mkalbum";
-                param = "?site=" + siteName + "&albumName=" + albumName;
+                param = "?site=" + siteName + "&albumName=" + Uri.EscapeDataString(albumName);
 
-                var stream = await HttpPostAsync(uri + param);
+                using (var stream = await HttpPostAsync(uri + param))
                 {
                     if (stream != null)
                     {
@@ -658,7 +669,7 @@ namespace FunShot.NewShare
                 uri = "http://" + mobileblogServerAddress + "/mblog/v1/albums";
                 param = "?site=" + siteID;
 
-                var stream = await HttpPostAsync(uri + param);
+                using (var stream = await HttpPostAsync(uri + param))
                 {
                     if (stream != null)
                     {
@@ -727,24 +738,24 @@ namespace FunShot.NewShare
 
                 if (siteData.IsSupportTitle)
                 {
-                    param += "&title=" + photoData.Title;
+                    param += "&title=" + Uri.EscapeDataString(photoData.Title);
                 }
                 if (siteData.IsSupportContents)
                 {
-                    param += "&content=" + photoData.Content;
+                    param += "&content=" + Uri.EscapeDataString(photoData.Content);
                 }
 
                 if (siteData.IsSupportAlbum)
                 {
                     var albumID = await GetAlbumID(siteData.ID, photoData.AlbumName);
 
-                    param += "&albumId=" + albumID + "&albumName=" + photoData.AlbumName;
+                    param += "&albumId=" + Uri.EscapeDataString(albumID) + "&albumName=" + Uri.EscapeDataString(photoData.AlbumName);
                 }
 
                 param += "&tags=&mimetype=image/jpeg&type=P&groupKey=" + DateTime.Now.ToLongTimeString() + "&groupItemNum=1&groupCnt=1&";
-                param += "photo=" + photoData.Name;
+                param += "photo=" + Uri.EscapeDataString(photoData.Name);
                 
-                var stream = await HttpPostMultiPartAsync(uri, param, photoData.Photo.GetImage(), ct);
+                using (Stream image = photoData.Photo.GetImage(), stream = await HttpPostMultiPartAsync(uri, param, image, ct))
                 {
                     if (stream != null)
                     {

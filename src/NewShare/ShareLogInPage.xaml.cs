@@ -93,7 +93,7 @@ namespace FunShot.NewShare
             {
                 pwbPassWord.Focus();
             }
-            else if (e.Key == Key.Enter && ctrPopUp.IsShowing == false)
+            else if (e.Key == Key.Enter && ctrPopUp.IsShowing == false && btnDone.IsEnabled)
             {
                 // Guards against Enter arriving after navigation has already left this page.
                 if (NavigationService.CurrentSource.ToString().Contains("ShareLogInPage"))
@@ -102,7 +102,8 @@ namespace FunShot.NewShare
                     try
                     {
                         // Both app bar buttons stay disabled until the popup's button or the back
-                        // key turns them on again, so a sign-in cannot start twice.
+                        // key turns them on again, and Enter is taken only while Done is enabled,
+                        // so a sign-in cannot start twice.
                         btnDone.IsEnabled = false;
                         btnCancel.IsEnabled = false;
                         //Open loading control
@@ -270,9 +271,11 @@ namespace FunShot.NewShare
         //BtnCancel Clicked       
         private void btnCancel_Click(object sender, EventArgs e)
         {
-            // Cancel always goes back; with no back entry GoBack throws, as nothing here catches
-            // it.
-            NavigationService.GoBack();
+            // Cancel goes back; with no back entry there is nowhere to go, and it does nothing.
+            if (NavigationService.CanGoBack)
+            {
+                NavigationService.GoBack();
+            }
         }
 
         #endregion

@@ -64,8 +64,9 @@ namespace FunShot.NewShare
                         ctrPopUp.Title = FunShot.Resources.Resource.WP7_FUNSHOT_ERROR;
                         ctrPopUp.Message = FunShot.Resources.Resource.WP7_FUNSHOT_ERRMSGCONNECT;
                         ctrPopUp.PopType = Controls.PopUpControl.PopUpType.ONEBUTTON;
-                        // Each time an error is shown, another handler is added to the same OK
-                        // button, so repeated errors can run GoBack more than once.
+                        // The handler is removed before it is added, so repeated errors run GoBack
+                        // once.
+                        ctrPopUp.btnOK.Click -= new RoutedEventHandler(btnOK_Click);
                         ctrPopUp.btnOK.Click +=new RoutedEventHandler(btnOK_Click);
                         ctrPopUp.Show();
                     }
@@ -77,6 +78,7 @@ namespace FunShot.NewShare
                 ctrPopUp.Title = FunShot.Resources.Resource.WP7_FUNSHOT_ERROR;
                 ctrPopUp.Message = FunShot.Resources.Resource.WP7_FUNSHOT_ERRMSGCONNECT;
                 ctrPopUp.PopType = Controls.PopUpControl.PopUpType.ONEBUTTON;
+                ctrPopUp.btnOK.Click -= new RoutedEventHandler(btnOK_Click);
                 ctrPopUp.btnOK.Click +=new RoutedEventHandler(btnOK_Click);
                 ctrPopUp.Show();
             }
@@ -152,6 +154,7 @@ namespace FunShot.NewShare
                     ctrPopUp.Title = FunShot.Resources.Resource.WP7_FUNSHOT_ERROR;
                     ctrPopUp.Message = FunShot.Resources.Resource.WP7_FUNSHOT_ERRMSGCONNECT;
                     ctrPopUp.PopType = Controls.PopUpControl.PopUpType.ONEBUTTON;
+                    ctrPopUp.btnOK.Click -= new RoutedEventHandler(btnOK_Click);
                     ctrPopUp.btnOK.Click +=new RoutedEventHandler(btnOK_Click);
                     ctrPopUp.Show();
                 }
@@ -200,6 +203,7 @@ namespace FunShot.NewShare
                 ctrPopUp.Title = FunShot.Resources.Resource.WP7_FUNSHOT_ERROR;
                 ctrPopUp.Message = FunShot.Resources.Resource.WP7_FUNSHOT_ERRMSGCONNECT;
                 ctrPopUp.PopType = Controls.PopUpControl.PopUpType.ONEBUTTON;
+                ctrPopUp.btnOK.Click -= new RoutedEventHandler(btnOK_Click);
                 ctrPopUp.btnOK.Click +=new RoutedEventHandler(btnOK_Click);
                 ctrPopUp.Show();
             }

@@ -92,8 +92,9 @@ namespace FunShot.NewShare
                             ctrPopUp.Message = FunShot.Resources.Resource.WP7_FUNSHOT_ALLOWCONNECTION;
                             ctrPopUp.PopType = FunShot.Controls.PopUpControl.PopUpType.ONEBUTTON;
                             ctrPopUp.FirstButtonText = FunShot.Resources.Resource.WP7_FUNSHOT_CONNECT;
-                            // A handler is added each time this branch runs and none is removed,
-                            // so repeated selections add more handlers to the same popup.
+                            // Earlier handlers are cleared first, so repeated selections do not
+                            // add more handlers to the same popup.
+                            ctrPopUp.SetEventNull();
                             ctrPopUp.FirstButtonClick += new RoutedEventHandler(ctrPopUp_LogInButtonClick);
                             ctrPopUp.Show();
                         }
@@ -111,6 +112,7 @@ namespace FunShot.NewShare
                         ctrPopUp.Message = FunShot.Resources.Resource.WP7_FUNSHOT_ERRMSGCONNECT;
                         ctrPopUp.PopType = FunShot.Controls.PopUpControl.PopUpType.ONEBUTTON;
                         ctrPopUp.FirstButtonText = FunShot.Resources.Resource.WP7_FUNSHOT_DONE;
+                        ctrPopUp.SetEventNull();
                         ctrPopUp.FirstButtonClick += new RoutedEventHandler(ctrPopUp_OKButtonClick);
                         ctrPopUp.Show();
 

@@ -152,8 +152,9 @@ namespace FunShot.NewShare
             ctrPopUp.PopType = PopUpControl.PopUpType.ONEBUTTON;
             ctrPopUp.IsShowProgressBar = true;
             ctrPopUp.FirstButtonText = Resource.WP7_FUNSHOT_CANCEL;
-            // The handler is added on every upload and never removed, so after n uploads one popup
-            // click runs btnCancel_Click n times.
+            // The handlers of an earlier upload are cleared first, so one popup click runs
+            // btnCancel_Click once.
+            ctrPopUp.SetEventNull();
             ctrPopUp.FirstButtonClick += new RoutedEventHandler(btnCancel_Click);
             ctrPopUp.Show();
 

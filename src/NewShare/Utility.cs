@@ -56,19 +56,16 @@ namespace FunShot.NewShare {
        /// </summary>
        /// <param name="fileName"></param>
        public static void SaveImageToMediaLibrary(string fileName) {
-          IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication();
+          using IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication();
 
           // A missing file is silently ignored, and nothing is written to the media library.
           if (isoFile.FileExists(fileName)) {
-             IsolatedStorageFileStream fs = isoFile.OpenFile(fileName, FileMode.Open);
+             using IsolatedStorageFileStream fs = isoFile.OpenFile(fileName, FileMode.Open);
 
              // Save the image to the camera roll or saved pictures album
              MediaLibrary mediaLibrary = new MediaLibrary();
              // The isolated storage file name is also used as the picture's name in the album.
              mediaLibrary.SavePicture(fileName, fs);
-             fs.Close();
-
-             isoFile.Dispose();
           }
        }
 
@@ -144,9 +141,8 @@ namespace FunShot.NewShare {
              if (fs != null) {
                 long length = fs.Length;
                 buffer = new byte[length];
-                // One Read call is assumed to fill the whole buffer; files over int.MaxValue bytes
-                // cannot be read this way.
-                fs.Read(buffer, 0, (int)length);
+                // Files over int.MaxValue bytes cannot be read this way.
+                fs.ReadExactly(buffer, 0, (int)length);
                 fs.Close();
              }
           }
@@ -169,11 +165,12 @@ namespace FunShot.NewShare {
              isoFile.DeleteFile(filename);
           }
           IsolatedStorageFileStream fs = isoFile.CreateFile(filename);
-          // Needs a stream that reports its Length; the whole stream is copied into memory in a
-          // single buffer.
+          // Needs a stream that reports its Length; the whole stream, from its start, is copied
+          // into memory in a single buffer.
           byte[] buffer = new byte[inputStream.Length];
 
-          inputStream.Read(buffer, 0, (int)inputStream.Length);
+          inputStream.Position = 0;
+          inputStream.ReadExactly(buffer, 0, (int)inputStream.Length);
           fs.Write(buffer, 0, (int)inputStream.Length);
 
           fs.Close();

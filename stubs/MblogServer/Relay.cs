@@ -54,8 +54,11 @@ namespace MblogServer
                 lock (gate) return albums.TryGetValue((site, user), out var list) ? list : albums[(site, user)] = new List<Album>();
             }
 
-            app.MapPost("/mblog/v1/auth/login", (HttpRequest r, string site, string userId, string password) =>
+            // Sign-in and sign-out take their fields from the form body.
+            app.MapPost("/mblog/v1/auth/login", async (HttpRequest r) =>
             {
+                IFormCollection form = await r.ReadFormAsync();
+                string site = form["site"], userId = form["userId"], password = form["password"];
                 if (!accounts.Any(a => a[0] == site && a[1] == userId && a[2] == password))
                     return Failure("102", "The e-mail address or password is incorrect.");
                 lock (gate) signedIn[(Phone(r), site)] = userId;
@@ -65,8 +68,9 @@ namespace MblogServer
             app.MapPost("/mblog/v1/auth/logincheck", (HttpRequest r, string site) =>
                 User(r, site) == null ? NotSignedIn() : Ok("<user>" + SecurityElement.Escape(User(r, site)) + "</user>"));
 
-            app.MapPost("/mblog/v1/auth/logout", (HttpRequest r, string site) =>
+            app.MapPost("/mblog/v1/auth/logout", async (HttpRequest r) =>
             {
+                string site = (await r.ReadFormAsync())["site"];
                 lock (gate) if (!signedIn.Remove((Phone(r), site))) return NotSignedIn();
                 return Ok("");
             });

@@ -9,7 +9,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace FunShot.Tests
 {
-    /// <summary>The relay server stand-in on a free loopback port, with two accounts; the phone's
+    /// <summary>The relay server stand-in on a free loopback port, with three accounts; the phone's
     /// network reaches it as its proxy, as the README's start does with HTTP_PROXY.</summary>
     public sealed class Relay : IDisposable
     {
@@ -20,7 +20,7 @@ namespace FunShot.Tests
         public Relay()
         {
             string accounts = Path.Combine(Uploads, "..", Path.GetRandomFileName());
-            File.WriteAllLines(accounts, new[] { "photobucket alice@example.com secret", "picasa bob@example.com pw" });
+            File.WriteAllLines(accounts, new[] { "photobucket alice@example.com secret", "picasa bob@example.com pw", "photobucket carol+x@example.com p&ss#1+" });
             app = MblogServer.Relay.Build(new[] { "--urls", "http://127.0.0.1:0", "--accounts", accounts, "--uploads", Uploads });
             app.StartAsync().Wait();
             string url = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();

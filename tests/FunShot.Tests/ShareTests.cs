@@ -84,10 +84,11 @@ namespace FunShot.Tests
             Assert.Contains("TextBlock txtMessage \"Allow FunShot to access your internet connection?\"", shown);
             Assert.Contains("Button btnOK \"Connect\"", shown);
 
-            phone.Do("tap btnOK");
+            // Chosen again after the popup was closed, the site still signs in once.
+            phone.Do("back", "select lstSites 1", "wait 100", "tap btnOK");
             phone.WaitFor("page /NewShare/ShareUploadDetailPage.xaml?siteID=picasa&referer=Login");
-            Upload(phone, "Beach");
-            Uploaded(relay, "picasa", "Beach");
+            Upload(phone, "Sun & sea=fun");
+            Uploaded(relay, "picasa", "Sun & sea=fun");
         }
 
         [Fact]
@@ -134,6 +135,19 @@ namespace FunShot.Tests
             phone.WaitFor("page /NewShare/ShareLogInPage.xaml?siteID=photobucket");
             phone.Do("back", "wait 100", "select lstSites 1");
             phone.WaitFor("Button btnOK \"Connect\"");
+
+            // Chosen again after the popup was closed, the site opens its sign-in page once.
+            phone.Do("back", "select lstSites 1");
+            phone.WaitFor("Button btnOK \"Connect\"");
+            phone.Do("tap btnOK");
+            phone.WaitFor("page /SettingPage.xaml");
+
+            // Done on a later connection error stays on the page.
+            relay.Stop();
+            phone.Do("select lstSites 1");
+            phone.WaitFor("TextBlock txtMessage \"Cant connect right now to site, please try again later.\"");
+            phone.Do("tap btnOK", "wait 100");
+            Assert.True(phone.Shows("page /SettingPage.xaml"));
         }
 
         [Fact]
@@ -146,7 +160,12 @@ namespace FunShot.Tests
 
             phone.Do("appbar 0");
             phone.WaitFor("TextBlock txtTitle \"Upload Failed\"");
-            phone.Do("back", "back", "wait 100", "select lstSites 0");
+            // Tried again, the upload fails again, and Done leaves the page once.
+            phone.Do("back", "appbar 0", "wait 300");
+            phone.WaitFor("TextBlock txtTitle \"Upload Failed\"");
+            phone.Do("tap btnOK", "wait 100");
+            Assert.True(phone.Shows("page /NewShare/ShareSiteListPage.xaml"));
+            phone.Do("select lstSites 0");
             phone.WaitFor("TextBlock txtMessage \"Cant connect right now to site, please try again later.\"");
         }
     }
@@ -175,6 +194,12 @@ namespace FunShot.Tests
             Assert.Equal(made, await service.GetAlbumID("photobucket", "FunShot"));
             Assert.Equal("album2", await service.GetAlbumID("photobucket", "Other"));
             Assert.Equal(2, (await service.GetAlbumList("photobucket")).Count);
+            Assert.Equal("album3", await service.GetAlbumID("photobucket", "B&B=1"));
+            Assert.Equal("album3", await service.GetAlbumID("photobucket", "B&B=1"));
+
+            // Signs in and out with the characters that the address and the form use.
+            Assert.True(await service.Login("photobucket", "carol+x@example.com", "p&ss#1+"));
+            Assert.True(await service.Logout("photobucket", "carol+x@example.com"));
 
             relay.Stop();
             Assert.False(await service.LoginCheck("photobucket"));
