@@ -114,12 +114,12 @@ namespace FunShot.Effects
                 rectConstW[3] = -height / 2 - width;
 
                 // In portrait, the wedge starts at row (height-width)/2, so the widest row
-                // height/2 spans the full width.
+                // height/2 spans the full width, and no further than its last column.
                 constY = (height - width) / 2;
 
                 for (int i = constY; i <= height / 2; i++)
                 {
-                    for (int j = (height / 2) - i; j <= i - (height / 2) + width; j++)
+                    for (int j = (height / 2) - i; j <= System.Math.Min(i - (height / 2) + width, width - 1); j++)
                     {
                         buf1[(i * width) + j] = buf[(i * width) + j];
                         buf1[((height - 1 - i) * width) + j] = buf[(i * width) + j];
@@ -128,7 +128,7 @@ namespace FunShot.Effects
 
                 for (int i = constY; i <= height / 2; i++)
                 {
-                    for (int j = (height / 2) - i; j <= i - (height / 2) + width; j++)
+                    for (int j = (height / 2) - i; j <= System.Math.Min(i - (height / 2) + width, width - 1); j++)
                     {
                         // This branch reads its source pixels from buf1, which the copy loop above
                         // has already filled.

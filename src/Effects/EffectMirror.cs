@@ -18,14 +18,14 @@ namespace FunShot.Effects
             int[] outpix = outPut.Pixels;
             int w = (int)wb.PixelWidth;//原图位图宽度   
             int h = (int)wb.PixelHeight;//原图位图高度   
-            int xBound = (int)(w / 2);//x轴镜像范围   
+            int xBound = (int)((w + 1) / 2);//x轴镜像范围   
             for (int y = 0; y < h; y++)//遍历原图位图   
             {
-                // With odd width the middle column is never written and stays zero.
+                // With odd width the middle column is copied onto itself.
                 for (int x = 0; x < xBound; x++)
                 {
                     outpix[y * w + x] = pix[y * w + x];//设置该点为原图该点颜色   
-                    // Only the left half is read; w=5 gives xBound 2, filling columns 0,4 and 1,3.
+                    // Only the left half is read; w=5 gives xBound 3, filling columns 0,4 and 1,3 and 2.
                     outpix[y * w + w - 1 - x] = pix[y * w + x];//设置对称点为原图该点颜色   
                 }
             }

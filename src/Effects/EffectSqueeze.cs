@@ -19,11 +19,12 @@ namespace FunShot.Effects
             int transformaedHeight = wb.PixelHeight;
 
             // These band limits are rounded separately, so for some sizes the target rows may not
-            // meet exactly and a row can be left unwritten or written twice.
+            // meet exactly and a row can be left unwritten or written twice. The bottom band is as
+            // high as the top one, so its doubled rows end at the last row.
             int topHeight = (int)Math.Round(wb.PixelHeight * 0.1);
             int insideTopY = (int)Math.Round(wb.PixelHeight * 0.3);
             int insideBottomY = (int)Math.Round(wb.PixelHeight * 0.7);
-            int bottomY = (int)Math.Round(wb.PixelHeight * 0.9);//Lower part as button from 90% height 
+            int bottomY = wb.PixelHeight - topHeight;//Lower part as button from 90% height 
             int innerHeight = topHeight + insideTopY;
             int innerEnd = bottomY - topHeight;
 

@@ -269,9 +269,9 @@ namespace FunShot.SCamera
 
             frameInfos[4].FullFrameRect = new Rect(0, 0, 96, 160);
             frameInfos[4].AddFrameRect(new Rect(3, 3, 44, 76));
-            frameInfos[4].AddFrameRect(new Rect(50, 3, 44, 76));
+            frameInfos[4].AddFrameRect(new Rect(49, 3, 44, 76));
             frameInfos[4].AddFrameRect(new Rect(3, 81, 44, 76));
-            frameInfos[4].AddFrameRect(new Rect(50, 81, 44, 76));
+            frameInfos[4].AddFrameRect(new Rect(49, 81, 44, 76));
 
 
             frameInfos[5].FullFrameRect = new Rect(0, 0, 76, 160);
@@ -568,8 +568,13 @@ namespace FunShot.SCamera
                 captureSource.VideoCaptureDevice = IsFFCMode ? CaptureDeviceConfiguration.GetAvailableVideoCaptureDevices()[1] :
                     CaptureDeviceConfiguration.GetAvailableVideoCaptureDevices()[0];
 
-                // A new sink is made on each run. Its CaptureStarted is forwarded straight to this
-                // control's subscribers.
+                // A new sink is made on each run, after the one of an earlier run is let go. Its
+                // CaptureStarted is forwarded straight to this control's subscribers.
+                if (videoSink != null)
+                {
+                    videoSink.CaptureSource = null;
+                    videoSink.CaptureStarted -= captureStarted;
+                }
                 videoSink = new MyVideoSink(this) { CaptureSource = captureSource };
                 videoSink.CaptureStarted += captureStarted;
                 videoSink.AllocationMode = SampleAllocationMode.ReuseBuffer;
@@ -834,6 +839,7 @@ namespace FunShot.SCamera
             {
                 Stream stream = Microsoft.Xna.Framework.TitleContainer.OpenStream("Shutter.wav");
                 SoundEffect effect = SoundEffect.FromStream(stream);
+                stream.Close();
                 // Pumps once right before Play so the sound starts without waiting for the next
                 // timer tick.
                 Microsoft.Xna.Framework.FrameworkDispatcher.Update();

@@ -46,33 +46,39 @@ namespace FunShot.SCamera
 
 		protected override void OnSample(long sampleTime, long frameDuration, byte[] sampleData)
 		{
-            if (_CameraControl == null)
+            // Read once: capture may stop, and clear the field, on another thread at any time.
+            CameraControl cameraControl = _CameraControl;
+            if (cameraControl == null)
             {
                 return;
             }
 
             // Frames arrive off the UI thread; a new frame is only queued when the previous one
             // has finished, so slow processing drops frames instead of piling them up.
-            if (!_CameraControl.IsProcessing)
+            if (!cameraControl.IsProcessing)
             {
-                _CameraControl.Dispatcher.BeginInvoke(() =>
+                cameraControl.IsProcessing = true;
+                cameraControl.Dispatcher.BeginInvoke(() =>
                 {
                     // Checked again on the UI thread because capture may have stopped before this
                     // delegate runs.
                     if (_CameraControl == null)
                     {
+                        cameraControl.IsProcessing = false;
                         return;
                     }
 
-                    if (!_CameraControl.IsPause)
+                    if (!cameraControl.IsPause)
                     {
-                        _CameraControl.IsProcessing = true;
-
                         // Copies raw bytes straight into the 640x480 pixel buffer; this assumes
                         // the sample fits, 640*480*4 = 1,228,800 bytes.
                         System.Buffer.BlockCopy(sampleData, 0, wbTemp.Pixels, 0, sampleData.Length);
 
-                        _CameraControl.Process(wbTemp);
+                        cameraControl.Process(wbTemp);
+                    }
+                    else
+                    {
+                        cameraControl.IsProcessing = false;
                     }
                 });
             }

@@ -115,6 +115,7 @@ namespace FunShot.SCamera
             System.IO.Stream sound = TitleContainer.OpenStream("FunShot_PostviewEffect.wav");
 
             SoundEffect effect = SoundEffect.FromStream(sound);
+            sound.Close();
 
             FrameworkDispatcher.Update();
             effect.Play();

@@ -36,15 +36,15 @@ namespace FunShot.SCamera
             {
                 for (int i = 48; i < 432; i++)
                     for (int j = 0; j < 640; j++)
-                        wb.Pixels[j * 480 - i] = _wb.Pixels[i * 640 + j];
+                        wb.Pixels[j * 480 + (479 - i)] = _wb.Pixels[i * 640 + j];
             }
             else
             {
-                // Keeps only columns 48 to 431 of each 640-wide source row: a 384-wide band in the
+                // Keeps only columns 48 to 431 of each 480-wide source row: a 384-wide band in the
                 // middle of the 480-wide output.
                 for (int i = 0; i < 640; i++)
                     for (int j = 48; j < 432; j++)
-                        wb.Pixels[i * 480 + j] = _wb.Pixels[i * 640 + j];
+                        wb.Pixels[i * 480 + j] = _wb.Pixels[i * 480 + j];
             }
 
             return _effect.Process(wb);

@@ -162,6 +162,10 @@ namespace FunShot.Tests
             // The middle is halved: every other row of input rows 90..209 lands from row 120; columns
             // 15..59 move right by 15.
             Assert.Equal(Pixel(input, 30, 92), Pixel(squeeze, 45, 121));
+            // With 105 rows the bottom band is as high as the top one and its doubled rows end at
+            // the last row.
+            WriteableBitmap rows105 = Make(90, 105, (x, y) => Argb(x, y, 0));
+            Assert.Equal(Pixel(rows105, 0, 104), Pixel(new EffectSqueeze().Process(rows105), 0, 104));
 
             WriteableBitmap stretch = new EffectStretch().Process(input);
             // Offset 96: the quadrants lose 24 pixels at the edges, and the 48 rows and columns

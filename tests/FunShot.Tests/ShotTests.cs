@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Windows;
+using System.Windows.Media.Imaging;
 using FunShot.SCamera;
 using SkiaSharp;
 using Xunit;
@@ -200,6 +201,47 @@ namespace FunShot.Tests
             phone.Do("back", "wait 100", "uncheck chbHelp", "quit");
             phone.Start();
             Assert.False(phone.Shows("gridHelpInfo"));
+        }
+    }
+
+    /// <summary>The base shot's full view of a landscape and a portrait picture.</summary>
+    public class ShotViewTests
+    {
+        private class GrayShot : Shot
+        {
+            public GrayShot(WriteableBitmap wb) { _wb = wb; _effect = new FunShot.Effects.EffectGray(); }
+        }
+
+        [Fact]
+        public void LandscapeTurnsAQuarterAndPortraitKeepsItsMiddleBand()
+        {
+            WriteableBitmap landscape = EffectTests.Make(640, 480, (x, y) => EffectTests.Argb(x % 256, x % 256, x % 256));
+            WriteableBitmap turned = new GrayShot(landscape).GetEffectedWB();
+            // Source row 48 becomes column 431 and row 431 column 48; source column x becomes row x.
+            Assert.Equal(landscape.Pixels[48 * 640 + 200], turned.Pixels[200 * 480 + 431]);
+            Assert.Equal(landscape.Pixels[431 * 640 + 639], turned.Pixels[639 * 480 + 48]);
+
+            WriteableBitmap portrait = EffectTests.Make(480, 640, (x, y) => EffectTests.Argb(y % 256, y % 256, y % 256));
+            WriteableBitmap kept = new GrayShot(portrait).GetEffectedWB();
+            Assert.Equal(portrait.Pixels[600 * 480 + 100], kept.Pixels[600 * 480 + 100]);
+        }
+    }
+
+    /// <summary>The camera control's runs of the capture source.</summary>
+    public class CameraRunTests
+    {
+        [Fact]
+        public void ASecondRunLetsTheEarlierSinkGo()
+        {
+            Phone.ClearStorage();
+            var camera = new CameraControl();
+            int started = 0;
+            camera.CaptureStarted += (s, e) => started++;
+            camera.Run(false);
+            camera.Run(false);
+            camera.Dispose();
+            // Each start reaches the control once, from the one sink on the source.
+            Assert.Equal(2, started);
         }
     }
 
