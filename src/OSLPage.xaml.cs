@@ -28,7 +28,7 @@ namespace FunShot
             // through a navigable URI.
             StreamResourceInfo sri = Application.GetResourceStream(new Uri("Funshot_OpenSourceAnnouncement.html", UriKind.Relative));
 
-            StreamReader sr = new StreamReader(sri.Stream);
+            using StreamReader sr = new StreamReader(sri.Stream);
             this.OSLBrowser.NavigateToString(sr.ReadToEnd());
         }
     }

@@ -47,7 +47,7 @@ namespace FunShot
             pivotViewer = new Pivot();
             LayoutRoot.Children.Add(pivotViewer);
 
-            MediaLibrary ml = new MediaLibrary();
+            using MediaLibrary ml = new MediaLibrary();
             PictureCollection pcollection = ml.SavedPictures;
 
             if (viewerItemList == null)
@@ -114,7 +114,7 @@ namespace FunShot
                 return;
             }
 
-            MediaLibrary ml = new MediaLibrary();
+            using MediaLibrary ml = new MediaLibrary();
 
             (((pivotViewer.Items[0] as PivotItem).Content as Image).Source) = viewerItemList[viewerItemList.Count - 1].GetImage(ml);
             ((pivotViewer.Items[0] as PivotItem).Content as Image).Tag = viewerItemList.Count - 1;
@@ -204,7 +204,7 @@ namespace FunShot
             Int32 nIndexOfPrevFront = (Int32)(((pivotViewer.Items[nRear] as PivotItem).Content as Image).Tag);
             Int32 nIndexOfPrevRear = (Int32)(((pivotViewer.Items[nFront] as PivotItem).Content as Image).Tag);
 
-            MediaLibrary ml = new MediaLibrary();
+            using MediaLibrary ml = new MediaLibrary();
 
             ((pivotViewer.Items[nRear] as PivotItem).Content as Image).Source = viewerItemList[nIndexRearOfNextViewerItem].GetImage(ml);
             ((pivotViewer.Items[nRear] as PivotItem).Content as Image).Tag = nIndexRearOfNextViewerItem;

@@ -43,7 +43,8 @@ namespace FunShot
                 // loaded later while it stays cached.
                 if (ml != null)
                 {
-                    bmpImage.SetSource(ml.SavedPictures[nIndex].GetImage());
+                    using System.IO.Stream image = ml.SavedPictures[nIndex].GetImage();
+                    bmpImage.SetSource(image);
                 }
             }
 

@@ -55,7 +55,7 @@ namespace FunShot
         private void Application_Launching(object sender, LaunchingEventArgs e)
         {
            // 초기 로딩시 Storage부족으로 로딩이 되지 않을 경우 종료시킨다(어차피 실행 안됨)
-           IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication();
+           using IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication();
            // Less than 5 MB (5,242,880 bytes) of free isolated storage ends the app before any
            // data is loaded.
            if (iso.AvailableFreeSpace < 1024L * 1024 * 5) {
