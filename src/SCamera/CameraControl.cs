@@ -558,8 +558,8 @@ namespace FunShot.SCamera
         {
             if (captureSource != null)
             {
-                if (captureSource.State == CaptureState.Started)
-                    captureSource.Stop();
+                // Stops the source and lets the sink of an earlier run go.
+                Stop();
 
                 if (bSwitch == true)
                 {
@@ -568,13 +568,8 @@ namespace FunShot.SCamera
                 captureSource.VideoCaptureDevice = IsFFCMode ? CaptureDeviceConfiguration.GetAvailableVideoCaptureDevices()[1] :
                     CaptureDeviceConfiguration.GetAvailableVideoCaptureDevices()[0];
 
-                // A new sink is made on each run, after the one of an earlier run is let go. Its
-                // CaptureStarted is forwarded straight to this control's subscribers.
-                if (videoSink != null)
-                {
-                    videoSink.CaptureSource = null;
-                    videoSink.CaptureStarted -= captureStarted;
-                }
+                // A new sink is made on each run. Its CaptureStarted is forwarded straight to this
+                // control's subscribers.
                 videoSink = new MyVideoSink(this) { CaptureSource = captureSource };
                 videoSink.CaptureStarted += captureStarted;
                 videoSink.AllocationMode = SampleAllocationMode.ReuseBuffer;
