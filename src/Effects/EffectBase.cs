@@ -8,7 +8,7 @@ namespace FunShot.Effects
 
     public class EffectBase
     {
-        public string EffecName { get; set; }
+        public string EffectName { get; set; }
         
         public static float[] sqrt;
         public static float[] aTan;

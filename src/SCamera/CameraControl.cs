@@ -220,18 +220,18 @@ namespace FunShot.SCamera
             Instance = this;
             Load();
             effects = new EffectBase[]{ 
-                new EffectBulge(){EffecName = strEffect[0]},
-                new EffectPinch(){EffecName = strEffect[1]},
-                new EffectTwirl(){EffecName = strEffect[2]},
-                new EffectTwirl(-10){EffecName = strEffect[3]},
-                new EffectSqueeze(){EffecName = strEffect[4]},
-                new EffectStretch(){EffecName = strEffect[5]},
-                new EffectMirror(){EffecName = strEffect[6]},
-                new EffecKaleidoscope(){EffecName = strEffect[7]},
-                new EffectTunnel(){EffecName = strEffect[8]},
-                new EffectThermal(){EffecName = strEffect[9]},
-                new EffectFrameType(FRAMETYPE.SPOTLIGHT){EffecName = strEffect[10]},
-                new EffectDot(){EffecName = strEffect[11]}};
+                new EffectBulge(){EffectName = strEffect[0]},
+                new EffectPinch(){EffectName = strEffect[1]},
+                new EffectTwirl(){EffectName = strEffect[2]},
+                new EffectTwirl(-10){EffectName = strEffect[3]},
+                new EffectSqueeze(){EffectName = strEffect[4]},
+                new EffectStretch(){EffectName = strEffect[5]},
+                new EffectMirror(){EffectName = strEffect[6]},
+                new EffectKaleidoscope(){EffectName = strEffect[7]},
+                new EffectTunnel(){EffectName = strEffect[8]},
+                new EffectThermal(){EffectName = strEffect[9]},
+                new EffectFrameType(FRAMETYPE.SPOTLIGHT){EffectName = strEffect[10]},
+                new EffectDot(){EffectName = strEffect[11]}};
 
             frameInfos = new FrameInfo[]{ 
                 new FrameInfo(), 
@@ -761,7 +761,7 @@ namespace FunShot.SCamera
         {
             for (int i = 0; i < 12; i++)
             {
-                if (effects[i].EffecName == effectName)
+                if (effects[i].EffectName == effectName)
                 {
                     currentEffectIndex = i;
                     break;
@@ -878,7 +878,7 @@ namespace FunShot.SCamera
             else
             {
                 int nIndex = int.Parse(((sender as Button).Content).ToString());
-                txtEffect.Text = effects[nIndex].EffecName;
+                txtEffect.Text = effects[nIndex].EffectName;
                 SetEffect(nIndex);
                 imgFull.Source = images[nIndex].Source;
                 aniOpacity.From = 0.0;

@@ -27,7 +27,7 @@ namespace FunShot.Tests
         public static EffectBase[] TileEffects() => new EffectBase[]
         {
             new EffectBulge(), new EffectPinch(), new EffectTwirl(), new EffectTwirl(-10), new EffectSqueeze(), new EffectStretch(),
-            new EffectMirror(), new EffecKaleidoscope(), new EffectTunnel(), new EffectThermal(), new EffectFrameType(FRAMETYPE.SPOTLIGHT), new EffectDot(),
+            new EffectMirror(), new EffectKaleidoscope(), new EffectTunnel(), new EffectThermal(), new EffectFrameType(FRAMETYPE.SPOTLIGHT), new EffectDot(),
         };
 
         [Fact]
@@ -94,7 +94,7 @@ namespace FunShot.Tests
         public void KaleidoscopeMirrorsTheCentralSquareAndFillsEveryPixel()
         {
             WriteableBitmap input = Make(180, 300, (x, y) => Argb(x, y % 256, 9));
-            WriteableBitmap k = new EffecKaleidoscope().Process(input);
+            WriteableBitmap k = new EffectKaleidoscope().Process(input);
             // In portrait the square band between rows 60 and 239 is symmetric top to bottom.
             for (int y = 60; y < 240; y++)
                 for (int x = 0; x < 180; x++)

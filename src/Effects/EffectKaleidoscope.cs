@@ -6,7 +6,7 @@ namespace FunShot.Effects
     /// Builds a kaleidoscope by copying a triangular wedge of the source and mirroring it across
     /// diagonal lines and the horizontal centre line.
     /// </summary>
-    public class EffecKaleidoscope : EffectBase
+    public class EffectKaleidoscope : EffectBase
     {
         /// <summary>
         /// 라이브뷰, 캡쳐샷에 처리할 이펙트 음 
