@@ -48,8 +48,8 @@ namespace FunShot
 
             this.timerCnt = 3;
 
-            cameraControl.ModeChanged += imageEffectControl_ModeChanged;
-            cameraControl.CaptureCompleted += imageEffectControl_CaptureCompleted;
+            cameraControl.ModeChanged += cameraControl_ModeChanged;
+            cameraControl.CaptureCompleted += cameraControl_CaptureCompleted;
             cameraControl.CaptureStarted += cameraControl_CaptureStarted;
 
             Microsoft.Devices.CameraButtons.ShutterKeyPressed += CameraButtons_ShutterKeyPressed;
@@ -143,7 +143,7 @@ namespace FunShot
 
             ApplicationBarIconButton iconSwitchCamera = new ApplicationBarIconButton(new Uri("/Images/appbtn_switch_camera.png", UriKind.Relative));
             iconSwitchCamera.Text = Resource.WP7_FUNSHOT_SWITCHCAMERA;
-            iconSwitchCamera.Click += btnSwithCamera_Click;
+            iconSwitchCamera.Click += btnSwitchCamera_Click;
 
             // Switching cameras needs at least two capture devices, so the button is disabled
             // otherwise.
@@ -337,7 +337,7 @@ namespace FunShot
         /// After a shot the camera is paused and only save and cancel are offered; Capture ignores
         /// input while IsPause is true.
         /// </summary>
-        void imageEffectControl_CaptureCompleted(object sender, EventArgs e)
+        void cameraControl_CaptureCompleted(object sender, EventArgs e)
         {
             this.cameraControl.IsPause = true;
             this.gridCapture.Visibility = Visibility.Collapsed;
@@ -356,7 +356,7 @@ namespace FunShot
         }
 
         /// <summary>
-        /// Re-enables camera switching after a capture starts, since btnSwithCamera_Click disabled
+        /// Re-enables camera switching after a capture starts, since btnSwitchCamera_Click disabled
         /// it; the button is found by its localized label.
         /// </summary>
         void cameraControl_CaptureStarted(object sender, EventArgs e)
@@ -383,7 +383,7 @@ namespace FunShot
         /// Full view shows the capture and timer controls and hides the application bar; leaving it
         /// stops any running countdown so no capture fires later.
         /// </summary>
-        void imageEffectControl_ModeChanged(object sender, EventArgs e)
+        void cameraControl_ModeChanged(object sender, EventArgs e)
         {
             if (this.cameraControl.IsFull == true)
             {
@@ -439,7 +439,7 @@ namespace FunShot
             catch (InvalidOperationException) { }
         }
 
-        private void btnSwithCamera_Click(object sender, EventArgs e)
+        private void btnSwitchCamera_Click(object sender, EventArgs e)
         {
             (sender as ApplicationBarIconButton).IsEnabled = false;
             cameraControl.Run(true);

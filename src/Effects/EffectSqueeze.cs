@@ -14,9 +14,9 @@ namespace FunShot.Effects
         /// </summary>
         public override WriteableBitmap Process(WriteableBitmap wb)
         {
-            WriteableBitmap transformaedBitmap = new WriteableBitmap(wb.PixelWidth, wb.PixelHeight);
-            int transformaedWidth = wb.PixelWidth;
-            int transformaedHeight = wb.PixelHeight;
+            WriteableBitmap transformedBitmap = new WriteableBitmap(wb.PixelWidth, wb.PixelHeight);
+            int transformedWidth = wb.PixelWidth;
+            int transformedHeight = wb.PixelHeight;
 
             // These band limits are rounded separately, so for some sizes the target rows may not
             // meet exactly and a row can be left unwritten or written twice. The bottom band is as
@@ -28,19 +28,19 @@ namespace FunShot.Effects
             int innerHeight = topHeight + insideTopY;
             int innerEnd = bottomY - topHeight;
 
-            for (int i = 0; i < transformaedHeight; i++)//Per line
+            for (int i = 0; i < transformedHeight; i++)//Per line
             {
-                for (int j = 0; j < transformaedWidth; j++)//Per pixel
+                for (int j = 0; j < transformedWidth; j++)//Per pixel
                 {
                     if (i < topHeight)
                     {
                         // Top
-                        transformaedBitmap.Pixels[2 * i * transformaedWidth + j] = transformaedBitmap.Pixels[(2 * i + 1) * transformaedWidth + j] = wb.Pixels[i * transformaedWidth + j];
+                        transformedBitmap.Pixels[2 * i * transformedWidth + j] = transformedBitmap.Pixels[(2 * i + 1) * transformedWidth + j] = wb.Pixels[i * transformedWidth + j];
                     }
                     else if (i < insideTopY)
                     {
                         // Inside Top                        
-                        transformaedBitmap.Pixels[(i + topHeight) * transformaedWidth + j] = wb.Pixels[i * transformaedWidth + j];
+                        transformedBitmap.Pixels[(i + topHeight) * transformedWidth + j] = wb.Pixels[i * transformedWidth + j];
                     }
                     else if (i < insideBottomY)
                     {
@@ -49,26 +49,26 @@ namespace FunShot.Effects
                         {
                             // Only even offsets are kept, so the 40% band becomes 20%, starting at
                             // innerHeight, the end of the shifted upper band.
-                            transformaedBitmap.Pixels[((i - insideTopY) / 2 + innerHeight) * transformaedWidth + j] = wb.Pixels[i * transformaedWidth + j];
+                            transformedBitmap.Pixels[((i - insideTopY) / 2 + innerHeight) * transformedWidth + j] = wb.Pixels[i * transformedWidth + j];
                         }
                     }
                     else if (i < bottomY)
                     {
                         // Inside Bottom
-                        transformaedBitmap.Pixels[(i - topHeight) * transformaedWidth + j] = wb.Pixels[i * transformaedWidth + j];
+                        transformedBitmap.Pixels[(i - topHeight) * transformedWidth + j] = wb.Pixels[i * transformedWidth + j];
 
                     }
                     else
                     {
                         // Bottom
-                        transformaedBitmap.Pixels[(2 * (i - bottomY) + innerEnd) * transformaedWidth + j] = transformaedBitmap.Pixels[(2 * (i - bottomY) + innerEnd + 1) * transformaedWidth + j] = wb.Pixels[i * transformaedWidth + j];
+                        transformedBitmap.Pixels[(2 * (i - bottomY) + innerEnd) * transformedWidth + j] = transformedBitmap.Pixels[(2 * (i - bottomY) + innerEnd + 1) * transformedWidth + j] = wb.Pixels[i * transformedWidth + j];
                     }
                 }
             }
 
             // The column pass reads from this copy of the row result, as it writes into the same
             // pixel array it would otherwise read from.
-            int[] dummy = (int[])transformaedBitmap.Pixels.Clone();
+            int[] rowPass = (int[])transformedBitmap.Pixels.Clone();
 
             // Same split across the width in twelfths: 1/12 doubled, 3/12 shifted, 4/12 halved,
             // 3/12 shifted, 1/12 doubled.
@@ -79,41 +79,41 @@ namespace FunShot.Effects
             int innerWidth = leftWidth + insideLeftX;
             int innerWEnd = rightX - leftWidth;
 
-            for (int i = 0; i < transformaedHeight; i++)//Per line
+            for (int i = 0; i < transformedHeight; i++)//Per line
             {
-                for (int j = 0; j < transformaedWidth; j++)//Per pixel
+                for (int j = 0; j < transformedWidth; j++)//Per pixel
                 {
                     if (j < leftWidth)
                     {
                         // Left
-                        transformaedBitmap.Pixels[i * transformaedWidth + j*2] = transformaedBitmap.Pixels[i * transformaedWidth + j*2+1] = dummy[i * transformaedWidth + j];
+                        transformedBitmap.Pixels[i * transformedWidth + j*2] = transformedBitmap.Pixels[i * transformedWidth + j*2+1] = rowPass[i * transformedWidth + j];
                     }
                     else if (j < insideLeftX)
                     {
                         // Inside Left
-                        transformaedBitmap.Pixels[i * transformaedWidth + (j + leftWidth)] = dummy[i * transformaedWidth + j];
+                        transformedBitmap.Pixels[i * transformedWidth + (j + leftWidth)] = rowPass[i * transformedWidth + j];
                     }
                     else if (j < insideRightX)
                     {
                         if((j-insideLeftX)%2 ==0)
                         {
-                            transformaedBitmap.Pixels[i * transformaedWidth + (j - insideLeftX) / 2 + innerWidth] = dummy[i * transformaedWidth + j];       
+                            transformedBitmap.Pixels[i * transformedWidth + (j - insideLeftX) / 2 + innerWidth] = rowPass[i * transformedWidth + j];       
                         }
                     }
                     else if (j < rightX)
                     {
                         // Inside Right
-                        transformaedBitmap.Pixels[i * transformaedWidth + (j - leftWidth)] = dummy[i * transformaedWidth + j];
+                        transformedBitmap.Pixels[i * transformedWidth + (j - leftWidth)] = rowPass[i * transformedWidth + j];
                     }
                     else
                     {
                         // Right
-                        transformaedBitmap.Pixels[i * transformaedWidth + (j - rightX) * 2 + innerWEnd] = transformaedBitmap.Pixels[i * transformaedWidth + (j - rightX) * 2 + innerWEnd+1] = dummy[i * transformaedWidth + j];
+                        transformedBitmap.Pixels[i * transformedWidth + (j - rightX) * 2 + innerWEnd] = transformedBitmap.Pixels[i * transformedWidth + (j - rightX) * 2 + innerWEnd+1] = rowPass[i * transformedWidth + j];
                     }
                 }
             }
 
-            return transformaedBitmap;
+            return transformedBitmap;
         }
     }
 }

@@ -5,7 +5,7 @@ using System.IO.IsolatedStorage;
 namespace MemoryDiagnostic
 {
     /// <summary>
-    /// Provides functions for common tasks with a local settings strorage.
+    /// Provides functions for common tasks with a local settings storage.
     /// </summary>
     public static class SettingsHelper
     {
@@ -33,13 +33,13 @@ namespace MemoryDiagnostic
         }
 
         /// <summary>
-        /// Removets the specified key name.
+        /// Removes the specified key name.
         /// </summary>
         /// <param name="keyName">The key name.</param>
         /// <returns>
-        ///   <c>true</c> if successfully removet the specified key-value pair; otherwise, <c>false</c>.
+        ///   <c>true</c> if successfully removed the specified key-value pair; otherwise, <c>false</c>.
         /// </returns>
-        public static bool RemovetKey(string keyName)
+        public static bool RemoveKey(string keyName)
         {
             // Returns false when the key is absent. The removal is not saved here.
             return isolatedSettings.Remove(keyName);

@@ -20,18 +20,18 @@ namespace FunShot.NewShare
 
         #endregion
 
-        public AlbumData(XElement XmlElement)
+        public AlbumData(XElement element)
         {
             // A null element or any missing id, title or photoCount node leaves that property null
             // instead of throwing.
-            if (XmlElement != null)
+            if (element != null)
             {
-                if (XmlElement.Attribute("id") != null)
-                    this.ID = XmlElement.Attribute("id").Value;
-                if (XmlElement.Element("title") != null)
-                    this.Title = (System.String)XmlElement.Element("title").Value;
-                if (XmlElement.Element("photoCount") != null)
-                    this.PhotoCount = (System.String)XmlElement.Element("photoCount").Value;
+                if (element.Attribute("id") != null)
+                    this.ID = element.Attribute("id").Value;
+                if (element.Element("title") != null)
+                    this.Title = (System.String)element.Element("title").Value;
+                if (element.Element("photoCount") != null)
+                    this.PhotoCount = (System.String)element.Element("photoCount").Value;
             }
         }
     }

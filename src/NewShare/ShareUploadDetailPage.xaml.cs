@@ -42,10 +42,10 @@ namespace FunShot.NewShare
             ApplicationBar.Buttons.Add(btnUpload);
             ApplicationBar.Buttons.Add(btnCancel);
 
-            Loaded += new RoutedEventHandler(ShareAccountSettingPage_Loaded);
+            Loaded += new RoutedEventHandler(ShareUploadDetailPage_Loaded);
         }
 
-        private void ShareAccountSettingPage_Loaded(object sender, RoutedEventArgs e)
+        private void ShareUploadDetailPage_Loaded(object sender, RoutedEventArgs e)
         {
         }
 
@@ -163,7 +163,7 @@ namespace FunShot.NewShare
             {
                 // Any exception from the upload run counts as a failure instead of escaping the
                 // async void handler.
-                result = await UploadPicutres();
+                result = await UploadPictures();
             }
             catch (Exception)
             {
@@ -209,7 +209,7 @@ namespace FunShot.NewShare
             NavigateToMainPage();
         }
 
-        private async Task<bool> UploadPicutres()
+        private async Task<bool> UploadPictures()
         {
             // A fresh source per upload run, so a cancel from an earlier run cannot stop this one;
             // cancel handlers reach it only through this field.

@@ -16,7 +16,7 @@ namespace FunShot.SCamera
         int nTime = 0;
         long lTime = 0;
         public double dFPS;
-        long temp = 0;
+        long lastSampleTime = 0;
 
         public MyVideoSink(CameraControl cameraControl)
 		{
@@ -84,9 +84,9 @@ namespace FunShot.SCamera
             }
 
             // for fps debugging
-            if (temp != 0)
+            if (lastSampleTime != 0)
             {
-                lTime = lTime + (sampleTime - temp);
+                lTime = lTime + (sampleTime - lastSampleTime);
                 nTime++;
 
                 // sampleTime is in 100 ns ticks, so 5 intervals over lTime ticks gives fps; e.g. 5
@@ -99,7 +99,7 @@ namespace FunShot.SCamera
                 }
             }
 
-            temp = sampleTime;
+            lastSampleTime = sampleTime;
 		}
 	}
 }
