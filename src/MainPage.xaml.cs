@@ -584,7 +584,7 @@ namespace FunShot
 
         private void gridCapture_MouseEnter(object sender, MouseEventArgs e)
         {
-            ellipseCapture.Fill = (Brush)new SolidColorBrush(Colors.White);
+            ellipseCapture.Fill = new SolidColorBrush(Colors.White);
         }
 
         private void gridCapture_MouseLeave(object sender, MouseEventArgs e)

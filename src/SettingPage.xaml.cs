@@ -34,7 +34,7 @@ namespace FunShot {
          txbDisclaimer2.Text = Resource.WP7_FUNSHOT_SETTINGS_DISCLAIMERTEXT_03 + Resource.WP7_FUNSHOT_SETTINGS_DISCLAIMERTEXT_04;
 
          tbxVersion.Text = Resource.WP7_FUNSHOT_SETTINGS_VERSION + " : " + Settings.Version;
-         chbHelp.IsChecked = Settings.Instance.ShowHelpInfo? true:false;
+         chbHelp.IsChecked = Settings.Instance.ShowHelpInfo;
       }
 
       protected override void OnBackKeyPress(CancelEventArgs e) {

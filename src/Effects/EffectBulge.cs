@@ -30,18 +30,15 @@ namespace FunShot.Effects
 
 
 
-            #region UIADD - 510
             int yy = 0;
             int y=0;
             int xx = 0;
             int x=0;
             int xIndex=0;
-            int pixel;
             int xSource;
             float distance, factor;
             float x0, y0;
             int A, B, C, D;
-            #endregion
 
             // factor range == 0 - 1
             // 1 is strongest point of the bulge
@@ -76,24 +73,24 @@ namespace FunShot.Effects
                     int ySource1 = (dy > 0) ? ySource + 1 : ySource;
 
                     xIndex = ySource * w + xSource;
-                    A = (p[xIndex] & (int)0x00FF0000) >> 16;
-                    B = (p[xIndex] & (int)0x0000FF00) >> 8;
-                    C = p[xIndex] & (int)0x000000FF;
+                    A = (p[xIndex] & 0x00FF0000) >> 16;
+                    B = (p[xIndex] & 0x0000FF00) >> 8;
+                    C = p[xIndex] & 0x000000FF;
 
                     xIndex = ySource * w + xSource1;
-                    int A1 = (p[xIndex] & (int)0x00FF0000) >> 16;
-                    int B1 = (p[xIndex] & (int)0x0000FF00) >> 8;
-                    int C1 = p[xIndex] & (int)0x000000FF;
+                    int A1 = (p[xIndex] & 0x00FF0000) >> 16;
+                    int B1 = (p[xIndex] & 0x0000FF00) >> 8;
+                    int C1 = p[xIndex] & 0x000000FF;
 
                     xIndex = ySource1 * w + xSource1;
-                    int A2 = (p[xIndex] & (int)0x00FF0000) >> 16;
-                    int B2 = (p[xIndex] & (int)0x0000FF00) >> 8;
-                    int C2 = p[xIndex] & (int)0x000000FF;
+                    int A2 = (p[xIndex] & 0x00FF0000) >> 16;
+                    int B2 = (p[xIndex] & 0x0000FF00) >> 8;
+                    int C2 = p[xIndex] & 0x000000FF;
 
                     xIndex = ySource1 * w + xSource;
-                    int A3 = (p[xIndex] & (int)0x00FF0000) >> 16;
-                    int B3 = (p[xIndex] & (int)0x0000FF00) >> 8;
-                    int C3 = p[xIndex] & (int)0x000000FF;
+                    int A3 = (p[xIndex] & 0x00FF0000) >> 16;
+                    int B3 = (p[xIndex] & 0x0000FF00) >> 8;
+                    int C3 = p[xIndex] & 0x000000FF;
 
                     float dxOpposite = 1 - dx;
                     float dyOpposite = 1 - dy;

@@ -13,12 +13,12 @@ namespace FunShot.Effects
         /// <param name="wb">WriteableBitmap</param>
         public override WriteableBitmap Process(WriteableBitmap wb)
         {
-            WriteableBitmap outPut = new WriteableBitmap((int)wb.PixelWidth, (int)wb.PixelHeight);
+            WriteableBitmap outPut = new WriteableBitmap(wb.PixelWidth, wb.PixelHeight);
             int[] pix = wb.Pixels;
             int[] outpix = outPut.Pixels;
-            int w = (int)wb.PixelWidth;//原图位图宽度   
-            int h = (int)wb.PixelHeight;//原图位图高度   
-            int xBound = (int)((w + 1) / 2);//x轴镜像范围   
+            int w = wb.PixelWidth;//原图位图宽度   
+            int h = wb.PixelHeight;//原图位图高度   
+            int xBound = (w + 1) / 2;//x轴镜像范围   
             for (int y = 0; y < h; y++)//遍历原图位图   
             {
                 // With odd width the middle column is copied onto itself.

@@ -45,7 +45,7 @@ namespace FunShot.Effects
             // AA = 1 gives two sample offsets, (0,0) and (1,1), and AAs1 = 2 is the divisor used
             // for averaging them.
             int AAd1 = AA * AA + 1;
-            int AAs1 = (AA * AA) / 1 + 1;
+            int AAs1 = AA * AA + 1;
 
 
             // 배열 초기화
@@ -58,7 +58,6 @@ namespace FunShot.Effects
 
             int rr, gg, bb;
 
-            int nIndex = 0;
             float dist, angle, factor;
             int it;
 
@@ -113,17 +112,16 @@ namespace FunShot.Effects
                             // 회전된 이미지 추출
                             int pixel = p[(int)(yMid + dist * sin[it]) * w + (int)(xMid + dist * cos[it])];
 
-                            rr += (pixel & (int)0x00ff0000) >> 16;
-                            gg += (pixel & (int)0x0000ff00) >> 8;
-                            bb += pixel & (int)0x000000ff;
+                            rr += (pixel & 0x00ff0000) >> 16;
+                            gg += (pixel & 0x0000ff00) >> 8;
+                            bb += pixel & 0x000000ff;
                         }
                     }
                     // Divides the summed channels by the number of samples.
-                    nIndex = AAs1;
                     mp[y * w + x] = -16777216 |
-                        ((byte)(rr / nIndex) << 16) |
-                        ((byte)(gg / nIndex) << 8) |
-                        (byte)(bb / nIndex);
+                        ((byte)(rr / AAs1) << 16) |
+                        ((byte)(gg / AAs1) << 8) |
+                        (byte)(bb / AAs1);
                 }
             }
 

@@ -29,9 +29,9 @@ namespace FunShot.NewShare
                 if (element.Attribute("id") != null)
                     this.ID = element.Attribute("id").Value;
                 if (element.Element("title") != null)
-                    this.Title = (System.String)element.Element("title").Value;
+                    this.Title = element.Element("title").Value;
                 if (element.Element("photoCount") != null)
-                    this.PhotoCount = (System.String)element.Element("photoCount").Value;
+                    this.PhotoCount = element.Element("photoCount").Value;
             }
         }
     }

@@ -191,13 +191,11 @@ namespace FunShot.NewShare
         }
         private string CreateIMEI()
         {
-            string imei = Guid.NewGuid().ToString().Replace("-", "");
-            return imei;
+            return Guid.NewGuid().ToString().Replace("-", "");
         }
         private string CreateIMSI()
         {
-            string imsi = Guid.NewGuid().ToString().Replace("-", "");
-            return imsi;
+            return Guid.NewGuid().ToString().Replace("-", "");
         }
         private string GetIMEI()
         {
@@ -251,22 +249,17 @@ namespace FunShot.NewShare
         }
         public string GetDevicename()
         {
-            string devicename = DeviceExtendedProperties.GetValue("DeviceName").ToString();
-            return devicename;
+            return DeviceExtendedProperties.GetValue("DeviceName").ToString();
         }
         private string GetNationalCode()
         {
             String cultureName = System.Globalization.CultureInfo.CurrentCulture.Name;
-            string separatingChars = "-";
             // The region is the last part of the name ("zh-Hans-CN" gives "CN"); a name without one gives "".
-            string nationCode =  cultureName.Split(separatingChars.ToCharArray()).Skip(1).LastOrDefault() ?? "";
- 
-            return nationCode;
+            return cultureName.Split('-').Skip(1).LastOrDefault() ?? "";
         }
         private string GetLanguageCode()
         {
-            String language = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
-            return language;
+            return System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
         }
         #endregion
 
@@ -279,10 +272,6 @@ namespace FunShot.NewShare
             httpRequest.Headers["model"] = GetDevicename();
             httpRequest.Headers["nation"] = GetNationalCode();
             httpRequest.Headers["language"] = GetLanguageCode();
-
-            foreach (string ss in httpRequest.Headers.AllKeys)
-            {
-            }
         }
 
         private async Task<Stream> HttpPostAsync(string uri, string form = null)
@@ -309,12 +298,10 @@ namespace FunShot.NewShare
                     }
                 }
 
-                var responseTask = httpRequest.GetResponseAsync();                
-                var response = await responseTask;
+                var response = await httpRequest.GetResponseAsync();
 
 
-                HttpWebResponse httpResponse = response as HttpWebResponse;
-                return httpResponse.GetResponseStream();
+                return response.GetResponseStream();
             }
             catch (Exception)
             {
@@ -431,13 +418,11 @@ namespace FunShot.NewShare
                     requestStream.Close();
                 }
                 
-                var responseTask = httpRequest.GetResponseAsync();
-                var response = await responseTask;
+                var response = await httpRequest.GetResponseAsync();
 
                 ct.ThrowIfCancellationRequested();
-                HttpWebResponse httpResponse = response as HttpWebResponse;
 
-                return httpResponse.GetResponseStream();
+                return response.GetResponseStream();
             }
             catch (WebException e2)
             {

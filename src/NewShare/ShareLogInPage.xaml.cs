@@ -110,7 +110,7 @@ namespace FunShot.NewShare
                         ctrLoading.BeginAnimation();
                         // The keep-signed-in choice is written to the current site before Login so
                         // the service can act on it.
-                        MobileBlogService.Instance.CurrentSite.IsKeepLogin = (chbSave.IsChecked == true) ? true : false;
+                        MobileBlogService.Instance.CurrentSite.IsKeepLogin = chbSave.IsChecked == true;
                         result = await MobileBlogService.Instance.Login(siteID, txbEmail.Text, pwbPassWord.Password);
 
                     }
@@ -228,7 +228,7 @@ namespace FunShot.NewShare
                     btnCancel.IsEnabled = false;
                     //Open loading control
                     ctrLoading.BeginAnimation();
-                    MobileBlogService.Instance.CurrentSite.IsKeepLogin = (chbSave.IsChecked == true) ? true : false;
+                    MobileBlogService.Instance.CurrentSite.IsKeepLogin = chbSave.IsChecked == true;
                     result = await MobileBlogService.Instance.Login(siteID, txbEmail.Text, pwbPassWord.Password);
                 }
                 catch (Exception) 

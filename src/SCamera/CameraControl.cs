@@ -805,7 +805,7 @@ namespace FunShot.SCamera
             stream.Seek(0, System.IO.SeekOrigin.Begin);
 
             MediaLibrary library = new MediaLibrary();
-            Picture pic = library.SavePicture(strFileName, stream);
+            library.SavePicture(strFileName, stream);
 
             stream.Close();
         }

@@ -93,7 +93,7 @@ namespace FunShot.SCamera
                 // frames in 1,666,665 ticks gives 50,000,000 / 1,666,665 ≈ 30.
                 if (nTime == 5)
                 {
-                    dFPS = (double)(10000000 * 5)/(double)lTime;
+                    dFPS = (double)(10000000 * 5) / lTime;
                     lTime = 0;
                     nTime = 0;
                 }
