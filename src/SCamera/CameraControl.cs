@@ -24,9 +24,9 @@ namespace FunShot.SCamera
     {
         private CaptureSource captureSource = null;
         MyVideoSink videoSink = null;
-        EventHandler modeChanged;
-        EventHandler captureCompleted;
-        EventHandler captureStarted;
+        public event EventHandler ModeChanged;
+        public event EventHandler CaptureCompleted;
+        public event EventHandler CaptureStarted;
 
         EffectBase[] effects;
         int currentEffectIndex;
@@ -38,42 +38,6 @@ namespace FunShot.SCamera
         public bool IsPause = false;
         public bool IsProcessing = false;
         public int nShotName;
-
-        public event EventHandler ModeChanged
-        {
-            add
-            {
-                modeChanged = (EventHandler)Delegate.Combine(modeChanged, value);
-            }
-            remove
-            {
-                modeChanged = (EventHandler)Delegate.Remove(modeChanged, value);
-            }
-        }
-        public event EventHandler CaptureCompleted
-        {
-            add
-            {
-                captureCompleted = (EventHandler)Delegate.Combine(captureCompleted, value);
-            }
-            remove
-            {
-                captureCompleted = (EventHandler)Delegate.Remove(captureCompleted, value);
-            }
-        }
-
-        public event EventHandler CaptureStarted
-        {
-            add
-            {
-                captureStarted = (EventHandler)Delegate.Combine(captureStarted, value);
-            }
-            remove
-            {
-                captureStarted = (EventHandler)Delegate.Remove(captureStarted, value);
-            }
-        }
-
 
         private Storyboard storyboard;
         DoubleAnimation aniScaleX;
@@ -535,13 +499,13 @@ namespace FunShot.SCamera
             {
                 return _isFull;
             }
-            // modeChanged fires on every assignment, even when the value is unchanged.
+            // ModeChanged fires on every assignment, even when the value is unchanged.
             set
             {
                 _isFull = value;
-                if (modeChanged != null)
+                if (ModeChanged != null)
                 {
-                    modeChanged.Invoke(null, EventArgs.Empty);
+                    ModeChanged.Invoke(null, EventArgs.Empty);
                 }
             }
         }
@@ -571,7 +535,7 @@ namespace FunShot.SCamera
                 // A new sink is made on each run. Its CaptureStarted is forwarded straight to this
                 // control's subscribers.
                 videoSink = new MyVideoSink(this) { CaptureSource = captureSource };
-                videoSink.CaptureStarted += captureStarted;
+                videoSink.CaptureStarted += CaptureStarted;
                 videoSink.AllocationMode = SampleAllocationMode.ReuseBuffer;
                 // The access prompt is shown only when access is not already allowed; without
                 // access the source is left stopped.
@@ -597,7 +561,7 @@ namespace FunShot.SCamera
             if (videoSink != null)
             {
                 videoSink.CaptureSource = null;
-                videoSink.CaptureStarted -= captureStarted;
+                videoSink.CaptureStarted -= CaptureStarted;
                 videoSink = null;
             }
         }
@@ -614,7 +578,7 @@ namespace FunShot.SCamera
             if (videoSink != null)
             {
                 videoSink.CaptureSource = null;
-                videoSink.CaptureStarted -= captureStarted;
+                videoSink.CaptureStarted -= CaptureStarted;
                 videoSink = null;
             }
         }
@@ -830,7 +794,7 @@ namespace FunShot.SCamera
             // The sound, the AddShot and the timer stop all happen only when someone subscribed to
             // CaptureCompleted. Without a subscriber the shot is not added and the timer keeps
             // running.
-            if (captureCompleted != null)
+            if (CaptureCompleted != null)
             {
                 Stream stream = Microsoft.Xna.Framework.TitleContainer.OpenStream("Shutter.wav");
                 SoundEffect effect = SoundEffect.FromStream(stream);
@@ -840,7 +804,7 @@ namespace FunShot.SCamera
                 Microsoft.Xna.Framework.FrameworkDispatcher.Update();
                 effect.Play();
                 AddShot(e.Result);
-                captureCompleted.Invoke(sender, e);
+                CaptureCompleted.Invoke(sender, e);
                 frameworkDispatcherTimer.Stop();
             }
         }
