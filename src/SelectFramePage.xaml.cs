@@ -29,7 +29,7 @@ namespace FunShot
             // every other frame with the foreground brush.
             SelectedFrame = FunShot.SCamera.CameraControl.Instance.GetCurrentFrameIndex();
 
-            for(int i = 0; i < 12; i++)
+            for(int i = 0; i < imgFrames.Length; i++)
             {
                 imgFrames[i] = new Image();
                 imgFrames[i].Stretch = Stretch.Fill;

@@ -41,7 +41,7 @@ namespace FunShot.Effects
                         int index = (int)aTan[(y + 320 - height / 2) * 384 + (x + 192 - width / 2)];
                         // Negative angles wrap into 0 to 359 for circleArray.
                         if (index < 0)
-                            index += 360;
+                            index += DIS;
                         
                         pout[y * width + x] = circleArray[index];
                         

@@ -345,13 +345,13 @@ namespace FunShot.SCamera
             
 
             // Columns 0, 2 and 4 hold dots; 1 and 3 are the 10-pixel spacers.
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < ellipses.Length; i++)
             {
                 gridEffectIndicator.Children.Add(ellipses[i]);
                 Grid.SetColumn(ellipses[i], i * 2);
             }
 
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < canvas.Length; i++)
             {
                 canvas[i] = new Canvas { Width = 370, Height = 610 };
             }
@@ -359,7 +359,7 @@ namespace FunShot.SCamera
             // Tiles sit in a 2x2 grid per 370x610 canvas. Odd indices go to the right column (left
             // 190) and i % 4 of 2 or 3 goes to the lower row (top 310). For example, i = 6 is page
             // 1, bottom-left.
-            for (int i = 0; i < 12; i++)
+            for (int i = 0; i < images.Length; i++)
             {
                 images[i] = new Image { Width = 180, Height = 300, Stretch = Stretch.Fill };
                 images[i].SetValue(Canvas.LeftProperty, (double)(i % 2 == 1 ? 190 : 0));
@@ -723,7 +723,7 @@ namespace FunShot.SCamera
         /// </summary>
         public void SetEffect(string effectName)
         {
-            for (int i = 0; i < 12; i++)
+            for (int i = 0; i < effects.Length; i++)
             {
                 if (effects[i].EffectName == effectName)
                 {
