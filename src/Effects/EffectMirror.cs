@@ -8,7 +8,7 @@ namespace FunShot.Effects
     public class EffectMirror : EffectBase
     {
         /// <summary>
-        /// Eviroment:Windows Phone 7
+        /// Environment: Windows Phone 7
         /// </summary>
         /// <param name="wb">WriteableBitmap</param>
         public override WriteableBitmap Process(WriteableBitmap wb)

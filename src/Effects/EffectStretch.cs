@@ -74,7 +74,7 @@ namespace FunShot.Effects
                 }
             }
 
-            //strecth e case
+            //stretch e case
             for (int i = offset / 4; i < h / 2 - offset/4; i++)
             {
                 b = 0;

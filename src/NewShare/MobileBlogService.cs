@@ -247,7 +247,7 @@ namespace FunShot.NewShare
             }
             return imsi;
         }
-        public string GetDevicename()
+        public string GetDeviceName()
         {
             return DeviceExtendedProperties.GetValue("DeviceName").ToString();
         }
@@ -269,7 +269,7 @@ namespace FunShot.NewShare
         {
             httpRequest.Headers["userNo"] = GetIMSI();
             httpRequest.Headers["imeiNo"] = GetIMEI();
-            httpRequest.Headers["model"] = GetDevicename();
+            httpRequest.Headers["model"] = GetDeviceName();
             httpRequest.Headers["nation"] = GetNationalCode();
             httpRequest.Headers["language"] = GetLanguageCode();
         }
@@ -348,9 +348,9 @@ namespace FunShot.NewShare
 
                         if (stream != null)
                         {
-                            byte[] bytedArray = new byte[stream.Length];
-                            stream.ReadExactly(bytedArray, 0, (int)stream.Length);
-                            ms.Write(bytedArray, 0, bytedArray.Length);
+                            byte[] photoBytes = new byte[stream.Length];
+                            stream.ReadExactly(photoBytes, 0, (int)stream.Length);
+                            ms.Write(photoBytes, 0, photoBytes.Length);
 
                             StringBuilder sb2 = new StringBuilder();
                             sb2.AppendLine();

@@ -40,7 +40,7 @@ namespace FunShot.NewShare
             appBar.IsVisible = true;
             appBar.Opacity = 1.0;
 
-            //addd appBar
+            //add appBar
             btnDone = new ApplicationBarIconButton(new Uri("/Images/appbtn_check.png", UriKind.RelativeOrAbsolute));
             btnDone.Text = FunShot.Resources.Resource.WP7_FUNSHOT_DONE;
             btnDone.Click += new EventHandler(btnDone_Click);

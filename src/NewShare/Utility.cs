@@ -14,7 +14,7 @@ namespace FunShot.NewShare {
        }
 
        /// <summary>
-       /// Save as Jpeg Picture to IsolatedStrorage
+       /// Save as Jpeg Picture to IsolatedStorage
        /// </summary>
        /// <param name="fileName"></param>
        /// <param name="img"></param>
