@@ -73,7 +73,7 @@ namespace FunShot
             }
         }
 
-        private void btShare_Click(object sender, EventArgs e)
+        private void btnShare_Click(object sender, EventArgs e)
         {
             try
             {   
@@ -88,7 +88,7 @@ namespace FunShot
                 var slideTransition = new SlideTransition { Mode = SlideTransitionMode.SlideLeftFadeOut };
 
                 var transition = slideTransition.GetTransition(this);
-                transition.Completed += (param0, param1) =>
+                transition.Completed += (_, _) =>
                 {
                     transition.Stop();
                 };
