@@ -25,8 +25,8 @@ namespace FunShot.Effects
             int xMid = wb.PixelWidth / 2;
             int yMid = wb.PixelHeight / 2;
 
-            // Despite its name this is twice the width, not a square; width 480 gives 960.
-            int radiusSquare = wb.PixelWidth * AA;
+            // Twice the width; width 480 gives 960.
+            int radius = wb.PixelWidth * AA;
 
 
 
@@ -56,7 +56,7 @@ namespace FunShot.Effects
                     distance = sqrt[xx * xx + yy * yy];
                     // At distance 0 the factor ends up 0, so the centre pixel is used. At a
                     // distance of 480, 1-0.5 gives 0.5, then 1-0.25 gives 0.75.
-                    factor = 1 - distance / radiusSquare;
+                    factor = 1 - distance / radius;
 
                     factor = 1 - bulgefactor * factor * factor;
                     x0 = xx * factor + xMid;

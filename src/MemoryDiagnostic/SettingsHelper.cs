@@ -21,7 +21,7 @@ namespace MemoryDiagnostic
         #region Public Methods
 
         /// <summary>
-        ///keyName Determines if has existed a key-value pair in IsolatedStorage.
+        /// Determines whether a key-value pair exists in IsolatedStorage.
         /// </summary>
         /// <param name="keyName">The key name.</param>
         /// <returns>

@@ -631,8 +631,8 @@ namespace FunShot.SCamera
                 }
                 // Page p holds effects 4p .. 4p + 3, matching how Load placed the tiles with
                 // canvas[i / 4].
-                int _frameIndex = pivotViewer.SelectedIndex;
-                for (int i = 4 * _frameIndex; i < 4 * (_frameIndex + 1); i++)
+                int pageIndex = pivotViewer.SelectedIndex;
+                for (int i = 4 * pageIndex; i < 4 * (pageIndex + 1); i++)
                 {
                     images[i].Source = GetEffects()[i].Process(wb2);
                 }
